@@ -1,0 +1,28 @@
+namespace Quanonor.PocketPC.Wireless.Hitchhiker.Notifications
+{
+    using WlanApi;
+    using WlanApi.Interop;
+    using WlanApi.Interop.Wlan;
+
+    public interface IConnectedNotificationView
+    {
+        /// <summary>
+        /// Agent is settable so one view instance can be reused for another connection.
+        /// </summary>
+        WlanAgent Agent
+        {
+            get; set;
+        }
+
+        /// <summary>
+        /// The view that a connected notification can hand on to for launching an application.
+        /// </summary>
+        ILaunchApplicationNotificationView LaunchApplicationView
+        {
+            get; set;
+        }
+
+        void Show();
+        void Hide();
+    }
+}

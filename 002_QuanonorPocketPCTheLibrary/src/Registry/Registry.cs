@@ -1,0 +1,27 @@
+using System;
+
+namespace Quanonor.PocketPC.TheLibrary.Registry
+{
+	[Obsolete]
+	public sealed class Registry
+	{
+		#region Private Constructor
+
+		private Registry() {}
+
+		#endregion
+
+		#region Public Fields
+
+		/// <summary>
+		/// Each root key wraps the predefined hive constant as its handle value. These instances
+		/// are created once and shared by all callers.
+		/// </summary>
+		public static readonly RegistryKey ClassesRoot = new RegistryKey(new IntPtr((int) Microsoft.Win32.RegistryHive.ClassesRoot));
+		public static readonly RegistryKey CurrentUser = new RegistryKey(new IntPtr((int) Microsoft.Win32.RegistryHive.CurrentUser));
+		public static readonly RegistryKey LocalMachine = new RegistryKey(new IntPtr((int) Microsoft.Win32.RegistryHive.LocalMachine));
+		public static readonly RegistryKey Users = new RegistryKey(new IntPtr((int) Microsoft.Win32.RegistryHive.Users));
+
+		#endregion
+	}
+}

@@ -1,0 +1,3 @@
+namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Ndis80211
+{
+}
