@@ -59,17 +59,14 @@ namespace Quanonor.PocketPC.TheLibrary
 			if (ignoreCase) bindingFlags |= BindingFlags.IgnoreCase;
 			foreach (String part in value.Split(','))
 			{
-				if (!ignoreCase)
+				FieldInfo fieldInfo = enumType.GetField(part.Trim(), bindingFlags);
+				if (fieldInfo != null)
 				{
-					FieldInfo fieldInfo = enumType.GetField(part.Trim(), bindingFlags);
-					if (fieldInfo != null)
-					{
-						enumValue |= (Int64) Convert.ChangeType(fieldInfo.GetValue(null), typeof(Int64), null);
-					}
-					else
-					{
-						throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, "Unknown enum name ({0})", part));
-					}
+					enumValue |= (Int64) Convert.ChangeType(fieldInfo.GetValue(null), typeof(Int64), null);
+				}
+				else
+				{
+					throw new ArgumentException(String.Format(CultureInfo.InvariantCulture, "Unknown enum name ({0})", part));
 				}
 			}
 			return Enum.ToObject(enumType, enumValue);

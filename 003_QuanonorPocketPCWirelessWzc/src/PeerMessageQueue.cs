@@ -109,7 +109,7 @@ namespace Quanonor.PocketPC.Wireless.Wzc
 				{
 					// A timeout means the queue is empty, which ends the tick normally; any other
 					// Win32 error propagates out of the tick handler.
-					if (ex.ErrorCode == (long)Win32Error.Timeout)
+					if (ex.NativeErrorCode == (long)Win32Error.Timeout)
 						break;
 
 					throw;
@@ -128,8 +128,13 @@ namespace Quanonor.PocketPC.Wireless.Wzc
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing)
+			{
 				if (components != null)
 					components.Dispose();
+
+				pollTimer.Dispose();
+				_messageQueue.Dispose();
+			}
 
 			base.Dispose(disposing);
 		}
@@ -146,6 +151,7 @@ namespace Quanonor.PocketPC.Wireless.Wzc
 			//
 			this.pollTimer.Interval = 500;
 			this.pollTimer.Tick += new EventHandler(pollTimer_Tick);
+			this.pollTimer.Enabled = _enabled;
 		}
 
 		#endregion

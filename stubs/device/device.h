@@ -13,15 +13,19 @@ typedef uint16_t WCHAR;
 /* Win32 error codes the stand-in reports through errno (SetLastError=true reads errno). */
 #define ERROR_SUCCESS             0
 #define ERROR_FILE_NOT_FOUND      2
+#define ERROR_ACCESS_DENIED       5
 #define ERROR_INVALID_HANDLE      6
 #define ERROR_NOT_ENOUGH_MEMORY   8
+#define ERROR_NOT_SUPPORTED       50
 #define ERROR_INVALID_PARAMETER   87
 #define ERROR_INSUFFICIENT_BUFFER 122
 #define ERROR_ALREADY_EXISTS      183
 #define ERROR_MORE_DATA           234
 #define ERROR_NO_MORE_ITEMS       259
-#define ERROR_TIMEOUT             1460
 #define ERROR_NOT_FOUND           1168
+#define ERROR_INVALID_WINDOW_HANDLE 1400
+#define ERROR_CLASS_DOES_NOT_EXIST 1411
+#define ERROR_TIMEOUT             1460
 
 void dev_set_error(uint32_t code);
 
@@ -37,7 +41,8 @@ WCHAR *dev_utf8_to_wide(const char *s);         /* with dev_alloc */
 void dev_wide_to_utf8(const WCHAR *s, char *out, size_t outSize);
 
 /* Posts a message into the named point-to-point message queue (CreateMsgQueue names), as
- * another process would: returns 0 and does nothing when no queue of that name is open. */
+ * another process would, without waiting: returns 1 when queued, 0 (nothing done) when no queue
+ * of that name is open, the queue is full or the message is larger than its maximum. */
 int dev_queue_post(const WCHAR *name, const void *data, uint32_t size, uint32_t flags);
 
 /* The WLAN adapter: its name, its power (1 on, 0 off), and its IP address (host order, 0 none). */

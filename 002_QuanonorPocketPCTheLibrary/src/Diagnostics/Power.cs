@@ -1,5 +1,3 @@
-using Quanonor.PocketPC.TheLibrary.PInvoke;
-
 namespace Quanonor.PocketPC.TheLibrary.Diagnostics
 {
     /// <summary>

@@ -165,7 +165,7 @@ namespace Quanonor.PocketPC.TheLibrary.Registry {
               case RegistryType.REG_EXPAND_SZ:
                 return dataPtr.GetString(Encoding.Unicode);
               case RegistryType.REG_BINARY:
-                return dataPtr.GetBytes();
+                return dataPtr.GetBytes(0, (int)count);
               case RegistryType.REG_DWORD:
                 byte[] bytes = dataPtr.GetBytes();
                 // Returned as long so the full unsigned 32-bit range fits, matching what SetValue

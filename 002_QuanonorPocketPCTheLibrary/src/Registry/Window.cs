@@ -1,9 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using Quanonor.PocketPC.TheLibrary;
-using Quanonor.PocketPC.TheLibrary.Encoding;
 using Quanonor.PocketPC.TheLibrary.Memory;
-using Quanonor.PocketPC.TheLibrary.PInvoke;
 
 namespace Quanonor.PocketPC.TheLibrary.Registry
 {

@@ -1,9 +1,6 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using QuanonorTools.Text;
-using QuanonorTools.Graphics;
-using QuanonorTools.WinFormAddons;
 using System.Reflection;
 
 namespace Quanonor.PocketPC.Wireless.Hitchhiker

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Quanonor.PocketPC.TheLibrary;
 using Quanonor.PocketPC.TheLibrary.Screen;
+using ScreenOrientation = Quanonor.PocketPC.TheLibrary.Screen.ScreenOrientation;
 
 namespace Quanonor.PocketPC.Wireless.Hitchhiker
 {

@@ -5,21 +5,16 @@ using System.Net.Sockets;
 using System.Net.NetworkInformation;
 using Microsoft.Win32;
 using Quanonor.PocketPC;
-using Quanonor.PocketPC.Diagnostics;
 using Quanonor.PocketPC.Wireless;
 using Quanonor.PocketPC.Wireless.Wzc;
 using Quanonor.PocketPC.Wireless.Wzc.Interop;
-using Quanonor.PocketPC.Wireless.Wzc.Interop.Ndis;
 using Quanonor.PocketPC.Wireless.Wzc.Interop.Wzc;
 using Quanonor.PocketPC.Wireless.Wzc.Interop.Ndis80211;
 using Quanonor.PocketPC.Wireless.Hitchhiker;
 using Quanonor.PocketPC.Wireless.Hitchhiker.UI;
-using Quanonor.PocketPC.Wireless.Hitchhiker.Interop.Phone;
-using Quanonor.PocketPC.Wireless.Hitchhiker.Interop.Phone.Radio;
 
 using Microsoft.WindowsCE.Forms;
 
-using InputMode = Quanonor.PocketPC.InputMode;
 using System.Security;
 using System.Security.Principal;
 namespace Quanonor.PocketPC.Wireless.Hitchhiker

@@ -83,7 +83,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
           _autoMask = (string[])parameters.GetValue("AutoMask", DefaultAutoMask);
           _autoSubnet = (string[])parameters.GetValue("AutoSubnet", DefaultAutoSubnet);
           _defaultGateway = (string[])parameters.GetValue("DefaultGateway", null);
-          _dns = (string[])parameters.GetValue("Dns", null);
+          _dns = (string[])parameters.GetValue("DNS", null);
           _ipAddress = (string[])parameters.GetValue("IPAddress", null);
           _subnetMask = (string[])parameters.GetValue("SubnetMask", null);
           _wins = (string[])parameters.GetValue("WINS", null);
@@ -94,7 +94,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
           _autoMask = GetStringValueForWM2003(parameters, "AutoMask", DefaultAutoMask);
           _autoSubnet = GetStringValueForWM2003(parameters, "AutoSubnet", DefaultAutoSubnet);
           _defaultGateway = GetStringValueForWM2003(parameters, "DefaultGateway", null);
-          _dns = GetStringValueForWM2003(parameters, "Dns", null);
+          _dns = GetStringValueForWM2003(parameters, "DNS", null);
           _ipAddress = GetStringValueForWM2003(parameters, "IPAddress", null);
           _subnetMask = GetStringValueForWM2003(parameters, "SubnetMask", null);
           _wins = GetStringValueForWM2003(parameters, "WINS", null);
@@ -197,8 +197,6 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
           SetRegistryValue(parameters, "AutoMask", _autoMask, DefaultAutoMask);
           SetRegistryValue(parameters, "AutoSubnet", _autoSubnet, DefaultAutoSubnet);
           SetRegistryValue(parameters, "DefaultGateway", _defaultGateway, null);
-          // Written under "DNS", while the load reads "Dns"; registry names are case-insensitive,
-          // so both reach the same value.
           SetRegistryValue(parameters, "DNS", _dns, null);
           SetRegistryValue(parameters, "IPAddress", _ipAddress, null);
           SetRegistryValue(parameters, "SubnetMask", _subnetMask, null);

@@ -151,6 +151,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			this.Controls.Add( this.cancelButton );
 			this.Controls.Add( this.captionLabel );
 			this.FormBorderStyle             =  System.Windows.Forms.FormBorderStyle.None;
+			this.StartPosition               =  System.Windows.Forms.FormStartPosition.Manual;
 			this.MinimizeBox                 =  false;
 			this.Name                        =  "RetryWlanForm";
 			this.Text                        =  "Hitchhiker";

@@ -95,7 +95,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 						case AuthenticationMode.Shared:
 							KeyType = KeyType.Wep;
 							break;
-						case AuthenticationMode.WpaPreshared:
+						case AuthenticationMode.WpaPsk:
 							KeyType = KeyType.WpaPsk;
 							break;
 						default:

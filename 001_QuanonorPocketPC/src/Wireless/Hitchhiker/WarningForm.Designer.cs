@@ -70,6 +70,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			this.Controls.Add(this.hideButton);
 			this.Controls.Add(this.warningLabel);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Menu = this.mainMenu;
 			this.MinimizeBox = false;
 			this.Name = "WarningForm";

@@ -39,10 +39,10 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             get { return _keyIndex; }
         }
 
-        public void Apply(ref Interop.Wzc.WlanConfig config)
+        public void Apply(ref Wzc.Interop.Wzc.WlanConfig config)
         {
             // The key is passed as text.
-            Interop.Wzc.WlanConfig.SetWepKey(config, KeyIndex, Key);
+            Wzc.Interop.Wzc.WlanConfig.SetWepKey(config, KeyIndex, Key);
         }
     }
 }

@@ -41,9 +41,9 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             get { return _keyIndex; }
         }
 
-        public void Apply(ref Interop.Wzc.WlanConfig config)
+        public void Apply(ref Wzc.Interop.Wzc.WlanConfig config)
         {
-            Interop.Wzc.WlanConfig.SetWepKey(config, KeyIndex, GetKey());
+            Wzc.Interop.Wzc.WlanConfig.SetWepKey(config, KeyIndex, GetKey());
         }
     }
 }

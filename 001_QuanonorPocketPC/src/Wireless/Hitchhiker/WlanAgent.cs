@@ -8,10 +8,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
-using Quanonor.PocketPC.Platform;
 using Quanonor.PocketPC.Wireless.Wzc;
 using Quanonor.PocketPC.Wireless.Wzc.Interop;
-using Quanonor.PocketPC.Wireless.Wzc.Interop.Ndis;
 using Quanonor.PocketPC.Wireless.Wzc.Interop.Ndis80211;
 using IO = System.IO;
 using Quanonor.PocketPC.Wireless.Wzc.Interop.Wzc;
@@ -205,7 +203,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 {
                     if (_config != null && value != null)
                     {
-                        if (value.Privacy == WepStatus.Disabled && _config.Privacy != value.Privacy)
+                        if (value.Privacy == WepStatus.WepDisabled && _config.Privacy != value.Privacy)
                         {
                             value.Privacy = _config.Privacy;
                         }
@@ -350,7 +348,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
         {
             get
             {
-                if (Config.Privacy == WepStatus.Disabled)
+                if (Config.Privacy == WepStatus.WepDisabled)
                 {
                     return ProtectionState.Unprotected;
                 }
@@ -800,7 +798,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                     // On PocketPC2003SE, authentication is timed by the DHCP poll, which also
                     // accepts the Authenticating state. Other devices use a one-shot
                     // authentication timeout.
-                    if (Device.GetDeviceType() == DeviceType.PocketPC2003SE)
+                    if (Device.GetDeviceType() == DeviceType.WM2003SE)
                     {
                         InitializeContactDhcpAbortTimer();
                     } // if

@@ -24,10 +24,10 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             get { return _key; }
         }
 
-        public void Apply(ref Interop.Wzc.WlanConfig config)
+        public void Apply(ref Wzc.Interop.Wzc.WlanConfig config)
         {
             // The config is passed by reference, so it is updated in place.
-            Interop.Wzc.WlanConfig.SetWpaPsk(ref config, Key); 
+            Wzc.Interop.Wzc.WlanConfig.SetWpaPsk(ref config, Key); 
             
         }
 

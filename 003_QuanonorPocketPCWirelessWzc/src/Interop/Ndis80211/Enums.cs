@@ -46,6 +46,24 @@ namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Ndis80211
 	}
 
 	/// <summary>
+	/// 802.11 authentication mode.
+	/// </summary>
+	/// <remarks>
+	/// OID_802_11_AUTHENTICATION_MODE
+	/// </remarks>
+	public enum AuthenticationMode : uint
+	{
+		Open,
+		Shared,
+		AutoSwitch,
+		Wpa,
+		WpaPsk,
+		WpaNone,
+		Wpa2,
+		Wpa2Psk,
+	}
+
+	/// <summary>
 	/// AcceptAll is 0, so testing it with HasFlag or a bitwise AND never tells the two members
 	/// apart; compare with equality.
 	/// </summary>

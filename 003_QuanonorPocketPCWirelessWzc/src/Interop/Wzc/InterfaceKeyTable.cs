@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Quanonor.PocketPC.TheLibrary.Collections;
 using Quanonor.PocketPC.TheLibrary.Memory;
 
 namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Wzc

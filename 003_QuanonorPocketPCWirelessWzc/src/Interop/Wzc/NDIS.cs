@@ -139,6 +139,13 @@ namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Wzc
 		VisibleNetwork = 12,				//	LOGID_VISIBLE_NETWORK
 		AssociatedNo8021x = 3,				//	LOGID_ASSOCIATED_NO_8021X
 		AssociatedRequires8021x = 13,		//	LOGID_ASSOCIATED_REQUIRES_8021X
+		Associate = 14,
+		DisassociateFailure = 15,
+		AuthenticateOpen = 16,
+		AuthenticateWep = 17,
+		AuthenticateSuccessOpen = 18,
+		AuthenticateSuccessWep = 19,
+		DisassociateAssocFailure = 20,
 	}
 	#endregion
 

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Quanonor.PocketPC.TheLibrary.Messaging;
-using Quanonor.PocketPC.TheLibrary.Primitives;
 using System.Text;
 
 namespace Quanonor.PocketPC.TheLibrary.NdisUio.Interop

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using Quanonor.PocketPC.TheLibrary.Messaging;
-using Quanonor.PocketPC.TheLibrary.Primitives;
 
 namespace Quanonor.PocketPC.TheLibrary.PowerManagement.Interop
 {

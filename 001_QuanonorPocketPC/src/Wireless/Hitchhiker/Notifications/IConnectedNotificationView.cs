@@ -1,8 +1,5 @@
 namespace Quanonor.PocketPC.Wireless.Hitchhiker.Notifications
 {
-    using WlanApi;
-    using WlanApi.Interop;
-    using WlanApi.Interop.Wlan;
 
     public interface IConnectedNotificationView
     {

@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Drawing.Imaging;
 using System.Drawing.Drawing2D;
+using Quanonor.PocketPC.TheLibrary.Windows.Forms;
 
 namespace Quanonor.PocketPC.Wireless.Hitchhiker.UI
 {
@@ -143,13 +144,13 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker.UI
                     new Rectangle(0, 0, Width, Height),
                     0, 0, imageList.ImageSize.Width, imageList.ImageSize.Height,
                     GraphicsUnit.Pixel,
-                    Helper.TransparentImageAttributes);
+                    Helper.CyanImageAttributes);
                 g.DrawImage(
                     FullMeterBitmap,
                     new Rectangle(0, 0, startX * Width / imageList.ImageSize.Width, Height),
                     0, 0, startX, imageList.ImageSize.Height,
                     GraphicsUnit.Pixel,
-                    Helper.TransparentImageAttributes);
+                    Helper.CyanImageAttributes);
             }
 
             {
