@@ -34,6 +34,7 @@
 /* The interface index of the WLAN adapter. */
 #define WLAN_INDEX            2
 
+/* In wzc.c: 1 and the address of the DHCP server of the network WZC connected to. */
 int dev_dhcp_offer(uint32_t *address);
 
 static pthread_mutex_t addressLock = PTHREAD_MUTEX_INITIALIZER;

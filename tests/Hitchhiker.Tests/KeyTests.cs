@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Forms;
 using Quanonor.PocketPC.Wireless.Hitchhiker;
+using Quanonor.PocketPC.Wireless.Wzc;
 using Quanonor.PocketPC.Wireless.Wzc.Interop.Ndis80211;
 using Quanonor.PocketPC.Wireless.Wzc.Interop.Wzc;
 using Xunit;
@@ -37,7 +38,9 @@ namespace Hitchhiker.Tests
         [Fact]
         public void WpaPassphraseBecomesThePreSharedKey()
         {
-            using (WlanAgent agent = SettingsTests.NewAgent("IEEE"))
+            using (IPAddressMonitor address = new IPAddressMonitor(WzcService.EnumInterfaceGuids()[0]))
+            using (WzcMessageQueueMonitor log = new WzcMessageQueueMonitor())
+            using (WlanAgent agent = new WlanAgent(SettingsTests.Visible("IEEE"), address, log, false, false))
             using (SetKeyForm form = new SetKeyForm())
             {
                 form.Agent = agent;

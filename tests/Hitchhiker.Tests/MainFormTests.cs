@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Quanonor.PocketPC.Wireless.Hitchhiker;
@@ -107,6 +108,24 @@ namespace Hitchhiker.Tests
             form.Show();
             WaitFor(delegate { return form.IsDisposed; });
             Assert.True(GlobalSettings.Default.ShowDisclaimer);
+        }
+
+        [DllImport("coredll.dll")]
+        private static extern int SetDevicePower(string device, uint flags, int state);
+
+        [Fact]
+        public void WithoutAWlanAdapterTheProgramWaitsForOne()
+        {
+            UseAir("Later 02:00:00:00:08:01 -60 open - 192.168.1.20");
+            string adapter = "{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\WLAN1";
+            SetDevicePower(adapter, 1, 4);
+            WhenOpen<RetryWlanForm>(delegate { SetDevicePower(adapter, 1, 0); });
+            using (MainForm form = new MainForm())
+            {
+                form.Show();
+                WaitFor(delegate { return List(form).Items.Count == 1; });
+                Assert.Equal("WLAN1", GlobalSettings.Default.LastAdapterName);
+            }
         }
 
         [Fact]

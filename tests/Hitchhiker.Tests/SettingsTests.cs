@@ -95,8 +95,10 @@ namespace Hitchhiker.Tests
                 Assert.True(settings.AllowTrustedNetworksOnly);
                 Assert.Equal(new string[] { "CafeNet", "Office" }, settings.TrustedNetworks);
 
-                using (WlanAgent cafe = NewAgent("CafeNet"))
-                using (WlanAgent home = NewAgent("HomeWpa"))
+                using (IPAddressMonitor address = new IPAddressMonitor(WzcService.EnumInterfaceGuids()[0]))
+                using (WzcMessageQueueMonitor log = new WzcMessageQueueMonitor())
+                using (WlanAgent cafe = new WlanAgent(Visible("CafeNet"), address, log, false, false))
+                using (WlanAgent home = new WlanAgent(Visible("HomeWpa"), address, log, false, false))
                 {
                     Assert.True(settings.IsTrusted(cafe));
                     Assert.False(settings.IsTrusted(home));
@@ -112,12 +114,10 @@ namespace Hitchhiker.Tests
 
         internal static WlanConfig Visible(string ssid)
         {
-            string air = Path.Combine(Path.GetTempPath(), "SettingsTests.air");
-            File.WriteAllText(air, "CafeNet 00:00:5E:00:53:01 -58 open - 192.168.1.20\n" +
-                "OfficeWep 00:00:5E:00:53:02 -67 wep secr1 10.0.0.15\n" +
-                "HomeWpa 00:00:5E:00:53:03 -75 wpa-psk correcthorse 172.16.5.30\n" +
-                "IEEE 00:00:5E:00:53:04 -70 wpa-psk password 172.16.5.31\n");
-            Environment.SetEnvironmentVariable("HITCHHIKER_AIR", air);
+            MainFormTests.UseAir("CafeNet 00:00:5E:00:53:01 -58 open - 192.168.1.20",
+                "OfficeWep 00:00:5E:00:53:02 -67 wep secr1 10.0.0.15",
+                "HomeWpa 00:00:5E:00:53:03 -75 wpa-psk correcthorse 172.16.5.30",
+                "IEEE 00:00:5E:00:53:04 -70 wpa-psk password 172.16.5.31");
             using (WzcService wzc = WzcService.CreateDefaultWzcService())
             {
                 foreach (WlanConfig config in wzc.GetVisibleNetworks())
@@ -129,11 +129,6 @@ namespace Hitchhiker.Tests
                 }
             }
             throw new InvalidOperationException(ssid + " is not in the air file");
-        }
-
-        internal static WlanAgent NewAgent(string ssid)
-        {
-            return new WlanAgent(Visible(ssid), new IPAddressMonitor(WzcService.EnumInterfaceGuids()[0]), new WzcMessageQueueMonitor(), false, false);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
 		/// <summary>
 		/// The disclaimer and the WLAN adapter come first; disagreeing or cancelling the wait for
-		/// an adapter ends the program.
+		/// an adapter closes the window once it has loaded, which ends the program.
 		/// </summary>
 		protected override void OnLoad(EventArgs e)
 		{
@@ -49,7 +49,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 				{
 					if (disclaimerForm.ShowDialog() != DialogResult.Yes)
 					{
-						Close();
+						BeginInvoke(new MethodInvoker(Close));
 						return;
 					}
 					GlobalSettings.Default.ShowDisclaimer = disclaimerForm.NextTimeShowDisclaimer;
@@ -66,7 +66,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 				{
 					if (retryWlanForm.ShowDialog() != DialogResult.OK)
 					{
-						Close();
+						BeginInvoke(new MethodInvoker(Close));
 						return;
 					}
 					_wzcService = retryWlanForm.WzcService;

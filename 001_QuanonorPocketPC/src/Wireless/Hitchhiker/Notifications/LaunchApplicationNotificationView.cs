@@ -67,15 +67,15 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker.Notifications
             this.captionLabel.Bounds = new Rectangle(8, 8, 194, 32);
             this.fileNameTextBox.Bounds = new Rectangle(8, 44, 194, 20);
             this.argumentsTextBox.Bounds = new Rectangle(8, 68, 194, 20);
-            this.startButton.Bounds = new Rectangle(8, 96, 96, 20);
+            this.startButton.Bounds = new Rectangle(8, 96, 96, 22);
             this.startButton.Text = "&Start";
             this.startButton.Click += new EventHandler(this.startButton_Click);
-            this.hideButton.Bounds = new Rectangle(112, 96, 90, 20);
+            this.hideButton.Bounds = new Rectangle(112, 96, 90, 22);
             this.hideButton.Text = "&Hide";
             this.hideButton.Click += new EventHandler(this.hideButton_Click);
             this.AutoScaleDimensions = new SizeF(96F, 96F);
             this.AutoScaleMode = AutoScaleMode.Dpi;
-            this.ClientSize = new Size(210, 124);
+            this.ClientSize = new Size(210, 126);
             this.Controls.AddRange(new Control[] { captionLabel, fileNameTextBox, argumentsTextBox, startButton, hideButton });
             this.MinimizeBox = false;
             this.StartPosition = FormStartPosition.CenterScreen;
