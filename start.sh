@@ -9,7 +9,7 @@ stubs/device/setup
 
 # Points the connection test at this machine's web server, where no settings exist yet.
 settings="/My Documents/Hitchhiker/Hitchhiker2.config"
-if [ ! -f "$settings" ]; then
+if [ ! -f "$settings" ] && [ ! -f "$(dirname "$settings")/Hitchhiker.config" ]; then
 	mkdir -p "$(dirname "$settings")"
 	cat > "$settings" <<XML
 <GlobalSettings><TargetWebServer xmlns="http://www.quanonor.example/Schema/Hitchhiker/GlobalSettings/Version1">http://127.0.0.1/</TargetWebServer></GlobalSettings>
@@ -20,4 +20,4 @@ python3 stubs/web.py 80 $REDIRECT &
 web=$!
 trap 'kill $web' EXIT
 
-LD_LIBRARY_PATH=$PWD/stubs/device/lib MONO_IOMAP=all HITCHHIKER_AIR=${AIR:-$PWD/stubs/air.txt} mono bin/Debug/net48/Hitchhiker.exe
+FONTCONFIG_FILE=$PWD/stubs/fonts.conf LD_LIBRARY_PATH=$PWD/stubs/device/lib MONO_IOMAP=all HITCHHIKER_AIR=${AIR:-$PWD/stubs/air.txt} mono bin/Debug/net48/Hitchhiker.exe

@@ -8,16 +8,13 @@ using Quanonor.PocketPC.Wireless.Hitchhiker;
 using Quanonor.PocketPC.Wireless.Hitchhiker.Notifications;
 using Xunit;
 
-// The tests share one device stand-in, one WZC log queue, port 80 and the saved settings.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
 namespace Hitchhiker.Tests
 {
     public class MainFormTests
     {
         /// <summary>
-        /// Puts the given access points in the air, forgets their saved settings, and points the
-        /// web test at this machine.
+        /// Puts the given access points in the air, forgets their saved settings, points the web
+        /// test at this machine and sets the settings the tests rely on.
         /// </summary>
         internal static void UseAir(params string[] accessPoints)
         {
@@ -30,6 +27,8 @@ namespace Hitchhiker.Tests
             }
             GlobalSettings.Default.ShowDisclaimer = false;
             GlobalSettings.Default.AutoConnectOnStartup = false;
+            GlobalSettings.Default.AllowTrustedNetworksOnly = false;
+            GlobalSettings.Default.IgnoreWeakAccessPoint = true;
             GlobalSettings.Default.TargetWebServer = "localhost/pda";
         }
 
@@ -166,10 +165,10 @@ namespace Hitchhiker.Tests
                 WaitFor(delegate { return Rows(form).Contains("Cafe Successful"); });
                 Assert.Contains("NoDhcp Failed", Rows(form));
                 Assert.Contains("Locked No WPA Key", Rows(form));
-                ConnectedNotificationView box = Application.OpenForms.OfType<ConnectedNotificationView>().Single();
+                ConnectedNotificationView box = form.OwnedForms.OfType<ConnectedNotificationView>().Single();
                 Assert.True(box.Visible);
                 Assert.Equal("Cafe", box.Agent.Config.Ssid);
-                Assert.True(Application.OpenForms.OfType<WarningForm>().Single().Visible);
+                Assert.True(form.OwnedForms.OfType<WarningForm>().Single().Visible);
             }
         }
 

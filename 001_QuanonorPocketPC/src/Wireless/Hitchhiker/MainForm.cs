@@ -77,10 +77,11 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			_ipAddressMonitor = new IPAddressMonitor(_wzcService.AdapterName);
 			_wzcMessageQueueMonitor = new WzcMessageQueueMonitor();
 
+			LaunchApplicationNotificationView launchView = new LaunchApplicationNotificationView();
+			launchView.Owner = this;
 			ConnectedNotificationView connectedView = new ConnectedNotificationView();
 			connectedView.Owner = this;
-			connectedView.LaunchApplicationView = new LaunchApplicationNotificationView();
-			((Form)connectedView.LaunchApplicationView).Owner = this;
+			connectedView.LaunchApplicationView = launchView;
 			_connectedView = connectedView;
 
 			scanTimer.Interval = (int)GlobalSettings.Default.ScanInterval.TotalMilliseconds;
