@@ -12,7 +12,7 @@ settings="/My Documents/Hitchhiker/Hitchhiker2.config"
 if [ ! -f "$settings" ] && [ ! -f "$(dirname "$settings")/Hitchhiker.config" ]; then
 	mkdir -p "$(dirname "$settings")"
 	cat > "$settings" <<XML
-<GlobalSettings><TargetWebServer xmlns="http://www.quanonor.example/Schema/Hitchhiker/GlobalSettings/Version1">http://127.0.0.1/</TargetWebServer></GlobalSettings>
+<GlobalSettings><TargetWebServer xmlns="http://www.quanonor.example/Schema/Hitchhiker/GlobalSettings/Version1">http://localhost/</TargetWebServer></GlobalSettings>
 XML
 fi
 

@@ -14,6 +14,8 @@ using Quanonor.PocketPC.TheLibrary.Windows;
 using Quanonor.PocketPC.TheLibrary.Windows.Forms;
 using Registry = Quanonor.PocketPC.TheLibrary.Registry.Registry;
 using RegistryKey = Quanonor.PocketPC.TheLibrary.Registry.RegistryKey;
+using Message = Quanonor.PocketPC.TheLibrary.Messaging.Message;
+using PowerState = Quanonor.PocketPC.TheLibrary.Diagnostics.PowerState;
 
 #pragma warning disable 612, 618 // the library marks its registry, process and serial classes obsolete
 

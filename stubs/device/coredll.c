@@ -64,7 +64,7 @@ void *dev_alloc(size_t size)
 #ifdef MAP_32BIT
     flags |= MAP_32BIT;
 #endif
-    p = mmap((void *)hint, length, PROT_READ | PROT_WRITE, flags, -1, 0);
+    p = mmap((void *)__atomic_load_n(&hint, __ATOMIC_RELAXED), length, PROT_READ | PROT_WRITE, flags, -1, 0);
     if (p == MAP_FAILED)
         return fail(ERROR_NOT_ENOUGH_MEMORY), NULL;
     if ((uintptr_t)p + length > 0x80000000u)
@@ -72,7 +72,7 @@ void *dev_alloc(size_t size)
         munmap(p, length);
         return fail(ERROR_NOT_ENOUGH_MEMORY), NULL;
     }
-    hint = (uintptr_t)p + length;
+    __atomic_store_n(&hint, (uintptr_t)p + length, __ATOMIC_RELAXED);
     memcpy(p, &length, sizeof length);
     return p + HEADER;
 }
@@ -769,55 +769,31 @@ static int port_of(void *h)
     return handle_get(h, H_PORT) != NULL ? 1 : fail(ERROR_INVALID_HANDLE);
 }
 
-int GetCommState(void *h, uint8_t *dcb)
+/* Copies a settings block of COM1: (to the caller for Get, from it for Set). */
+static int port_copy(void *h, void *to, const void *from, size_t size)
 {
     int ok;
     pthread_mutex_lock(&lock);
     if ((ok = port_of(h)))
-        memcpy(dcb, port.dcb, DCB_SIZE);
+        memcpy(to, from, size);
     pthread_mutex_unlock(&lock);
     if (ok)
         dev_set_error(ERROR_SUCCESS);
     return ok;
 }
+
+int GetCommState(void *h, uint8_t *dcb) { return port_copy(h, dcb, port.dcb, DCB_SIZE); }
+
+int GetCommTimeouts(void *h, uint8_t *timeouts) { return port_copy(h, timeouts, port.timeouts, TIMEOUTS_SIZE); }
+
+int SetCommTimeouts(void *h, const uint8_t *timeouts) { return port_copy(h, port.timeouts, timeouts, TIMEOUTS_SIZE); }
 
 /* DCB: DCBlength, BaudRate, flags, wReserved, XonLim, XoffLim, ByteSize (5 to 8), ... */
 int SetCommState(void *h, const uint8_t *dcb)
 {
-    int ok;
     if (get32(dcb + 4) == 0 || dcb[18] < 5 || dcb[18] > 8)
         return fail(ERROR_INVALID_PARAMETER);
-    pthread_mutex_lock(&lock);
-    if ((ok = port_of(h)))
-        memcpy(port.dcb, dcb, DCB_SIZE);
-    pthread_mutex_unlock(&lock);
-    if (ok)
-        dev_set_error(ERROR_SUCCESS);
-    return ok;
-}
-
-int GetCommTimeouts(void *h, uint8_t *timeouts)
-{
-    int ok;
-    pthread_mutex_lock(&lock);
-    if ((ok = port_of(h)))
-        memcpy(timeouts, port.timeouts, TIMEOUTS_SIZE);
-    pthread_mutex_unlock(&lock);
-    if (ok)
-        dev_set_error(ERROR_SUCCESS);
-    return ok;
-}
-
-int SetCommTimeouts(void *h, const uint8_t *timeouts)
-{
-    int ok;
-    pthread_mutex_lock(&lock);
-    if ((ok = port_of(h)))
-        memcpy(port.timeouts, timeouts, TIMEOUTS_SIZE);
-    pthread_mutex_unlock(&lock);
-    if (ok)
-        dev_set_error(ERROR_SUCCESS);
-    return ok;
+    return port_copy(h, port.dcb, dcb, DCB_SIZE);
 }
 
 /* Returns and clears the error bits (CE_RXOVER when written bytes found the buffer full);
