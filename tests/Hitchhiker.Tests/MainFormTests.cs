@@ -21,6 +21,7 @@ namespace Hitchhiker.Tests
             string air = Path.GetTempFileName();
             File.WriteAllLines(air, accessPoints);
             Environment.SetEnvironmentVariable("HITCHHIKER_AIR", air);
+            Directory.CreateDirectory(GlobalSettings.BasePath);
             foreach (string file in Directory.GetFiles(GlobalSettings.BasePath, "*_*.config"))
             {
                 File.Delete(file);
