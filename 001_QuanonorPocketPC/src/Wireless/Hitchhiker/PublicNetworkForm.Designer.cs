@@ -98,6 +98,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			this.Controls.Add(this.enableAllowedNetworksCheckBox);
 			this.Controls.Add(this.okButton);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Menu = this.mainMenu;
 			this.Name = "PublicNetworkForm";
 			this.Text = "Allowed Public Networks";

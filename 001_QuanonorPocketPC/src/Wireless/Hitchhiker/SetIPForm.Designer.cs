@@ -289,6 +289,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             this.Controls.Add(this.dnsServer1ComboBox);
             this.Controls.Add(this.dnsServer2ComboBox);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
             this.Menu = this.mainMenu;
             this.MinimizeBox = false;
             this.Name = "SetIPForm";

@@ -432,6 +432,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			this.Controls.Add(this.keyLabel);
 			this.Controls.Add(this.instructionLabel);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Menu = this.mainMenu;
 			this.MinimizeBox = false;
 			this.Name = "SetKeyForm";
