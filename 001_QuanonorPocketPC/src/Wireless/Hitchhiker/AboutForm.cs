@@ -72,6 +72,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			this.ClientSize = new System.Drawing.Size(240, 294);
 			this.MinimizeBox = false;
 			this.Name = "AboutForm";
+			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Text = "About";
 			this.ResumeLayout(false);
 

@@ -230,6 +230,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
       this.MaximizeBox = false;
       this.MinimizeBox = false;
       this.Name = "DisclaimerForm";
+      this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
       this.Text = "Disclaimer";
       this.ResumeLayout(false);
 
