@@ -119,6 +119,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 		/// </summary>
 		private void Scan()
 		{
+			_wzcService.Refresh();
 			WlanConfig[] preferred = _wzcService.GetPreferredNetworks();
 
 			foreach (WlanConfig config in _wzcService.GetVisibleNetworks())
