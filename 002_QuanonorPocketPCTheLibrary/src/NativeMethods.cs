@@ -10,8 +10,12 @@ namespace Quanonor.PocketPC.TheLibrary
 	/// The coredll.dll functions the library calls. The message queue wrappers turn a failed call
 	/// into the exception of its Win32 error.
 	/// </summary>
-	internal static class NativeMethods
+	internal sealed class NativeMethods
 	{
+		private NativeMethods()
+		{
+		}
+
 		#region Constants
 
 		internal const uint GenericRead = 0x80000000;

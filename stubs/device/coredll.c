@@ -2,8 +2,8 @@
  * Stand-in for coredll.dll, the Windows Mobile OS, and for the devices behind it: memory below
  * 2^31 (LocalAlloc), point-to-point message queues, processes (posix_spawn), power (idle timer,
  * power requirements, SetDevicePower of the WLAN adapter), the NDISUIO driver "UIO1:" and its
- * Bind/Unbind notifications, a loopback serial port "COM1:", an in-memory registry, the OS
- * version of a Windows Mobile 5 device, and a window system without windows of other programs.
+ * Bind/Unbind notifications, a loopback serial port "COM1:", an in-memory registry and the OS
+ * version of a Windows Mobile 5 device.
  * Errors go to errno as Win32 codes. Strings the C# code passes without CharSet.Unicode arrive as
  * UTF-8; WCHAR data in structures is UTF-16. Pointers and handles handed out fit in 32 bits.
  */
@@ -27,7 +27,6 @@
 #define NOTIFY_UNBIND       0x20
 #define NOTIFICATION_SIZE   (4 + 260 * 2 + 8)
 #define IOCTL_REQUEST_NOTIFICATION 0x0012081Cu
-#define IOCTL_CANCEL_NOTIFICATION  0x00120820u
 #define NDIS_DEVICE_CLASS   "{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\"
 #define PORT_BUFFER         4096
 #define DCB_SIZE            28
@@ -123,15 +122,6 @@ int dev_wcsicmp(const WCHAR *a, const WCHAR *b)
     return (int)fold(*a) - (int)fold(*b);
 }
 
-WCHAR *dev_wcsdup(const WCHAR *s)
-{
-    size_t size = (dev_wcslen(s) + 1) * sizeof(WCHAR);
-    WCHAR *copy = dev_alloc(size);
-    if (copy)
-        memcpy(copy, s, size);
-    return copy;
-}
-
 WCHAR *dev_utf8_to_wide(const char *s)
 {
     const unsigned char *p = (const unsigned char *)s;
@@ -154,34 +144,6 @@ WCHAR *dev_utf8_to_wide(const char *s)
     }
     *w = 0;
     return out;
-}
-
-void dev_wide_to_utf8(const WCHAR *s, char *out, size_t outSize)
-{
-    size_t n = 0;
-    while (s && *s)
-    {
-        uint32_t c = *s++;
-        char b[4];
-        int k = 0, i;
-        if (c >= 0xD800 && c < 0xDC00 && *s >= 0xDC00 && *s < 0xE000)
-            c = 0x10000 + ((c - 0xD800) << 10) + (*s++ - 0xDC00);
-        if (c < 0x80)
-            b[k++] = (char)c;
-        else if (c < 0x800)
-            b[k++] = (char)(0xC0 | c >> 6), b[k++] = (char)(0x80 | (c & 0x3F));
-        else if (c < 0x10000)
-            b[k++] = (char)(0xE0 | c >> 12), b[k++] = (char)(0x80 | ((c >> 6) & 0x3F)), b[k++] = (char)(0x80 | (c & 0x3F));
-        else
-            b[k++] = (char)(0xF0 | c >> 18), b[k++] = (char)(0x80 | ((c >> 12) & 0x3F)),
-            b[k++] = (char)(0x80 | ((c >> 6) & 0x3F)), b[k++] = (char)(0x80 | (c & 0x3F));
-        if (n + k >= outSize)
-            break;
-        for (i = 0; i < k; i++)
-            out[n++] = b[i];
-    }
-    if (outSize)
-        out[n] = 0;
 }
 
 /* ---- Handles: small numbers, each naming one object of one kind ---- */
@@ -740,8 +702,6 @@ int DeviceIoControl(void *h, uint32_t code, const uint8_t *in, uint32_t inSize, 
     pthread_mutex_lock(&lock);
     if ((entry = handle_get(h, H_NDISUIO)) == NULL)
         error = ERROR_INVALID_HANDLE;
-    else if (code == IOCTL_CANCEL_NOTIFICATION)
-        cancel_notification(entry);
     else if (code != IOCTL_REQUEST_NOTIFICATION)
         error = ERROR_NOT_SUPPORTED;
     else if (!in || inSize < 8)
@@ -1089,40 +1049,4 @@ int GetVersionExW(uint8_t *info)
     memset(info + 20, 0, 128 * sizeof(WCHAR));
     dev_set_error(ERROR_SUCCESS);
     return 1;
-}
-
-/* ---- Windows: no window of another program exists here ---- */
-
-static void *capture;
-
-void *GetCapture(void)
-{
-    dev_set_error(ERROR_SUCCESS);
-    return capture;
-}
-
-void *SetCapture(void *window)
-{
-    void *previous;
-    pthread_mutex_lock(&lock);
-    previous = capture;
-    capture = window;
-    pthread_mutex_unlock(&lock);
-    dev_set_error(ERROR_SUCCESS);
-    return previous;
-}
-
-void *FindWindow(const char *className, const char *windowName)
-{
-    return fail(ERROR_CLASS_DOES_NOT_EXIST), NULL;
-}
-
-uint16_t SendMessage(void *window, uint16_t message, uint16_t wParam, uint32_t lParam)
-{
-    return fail(ERROR_INVALID_WINDOW_HANDLE);
-}
-
-int16_t SetForegroundWindow(void *window)
-{
-    return fail(ERROR_INVALID_WINDOW_HANDLE);
 }

@@ -23,8 +23,6 @@ typedef uint16_t WCHAR;
 #define ERROR_MORE_DATA           234
 #define ERROR_NO_MORE_ITEMS       259
 #define ERROR_NOT_FOUND           1168
-#define ERROR_INVALID_WINDOW_HANDLE 1400
-#define ERROR_CLASS_DOES_NOT_EXIST 1411
 #define ERROR_TIMEOUT             1460
 
 void dev_set_error(uint32_t code);
@@ -36,9 +34,7 @@ void dev_free(void *p);
 /* UTF-16 helpers. */
 size_t dev_wcslen(const WCHAR *s);
 int dev_wcsicmp(const WCHAR *a, const WCHAR *b);
-WCHAR *dev_wcsdup(const WCHAR *s);              /* with dev_alloc */
 WCHAR *dev_utf8_to_wide(const char *s);         /* with dev_alloc */
-void dev_wide_to_utf8(const WCHAR *s, char *out, size_t outSize);
 
 /* Posts a message into the named point-to-point message queue (CreateMsgQueue names), as
  * another process would, without waiting: returns 1 when queued, 0 (nothing done) when no queue

@@ -7,8 +7,12 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
     /// Appends time-stamped lines to Hitchhiker.log under GlobalSettings.BasePath. Callers on
     /// timer and socket threads write one line at a time.
     /// </summary>
-    public static class Logger
+    public sealed class Logger
     {
+        private Logger()
+        {
+        }
+
         private static readonly object _lock = new object();
 
         public static void WriteLine(string format, params object[] args)

@@ -6,8 +6,12 @@ namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Wzc
 	/// <summary>
 	/// Tells the Windows Mobile release from the version the OS reports.
 	/// </summary>
-	public static class Device
+	public sealed class Device
 	{
+		private Device()
+		{
+		}
+
 		private static DeviceType _deviceType = DeviceType.Undetermined;
 
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]

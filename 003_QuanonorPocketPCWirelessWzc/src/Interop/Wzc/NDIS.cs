@@ -121,7 +121,7 @@ namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Wzc
 	public enum LogID : uint
 	{
 		/// <summary>
-		/// This equals uint.MaxValue, so it sits well outside the 1 to 13 sequence of the other
+		/// This equals uint.MaxValue, so it sits well outside the 1 to 20 sequence of the other
 		/// IDs.
 		/// </summary>
 		Started = 0xffffffff,
