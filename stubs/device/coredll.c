@@ -590,7 +590,7 @@ uint32_t ReleasePowerRequirement(void *h)
 
 const char *dev_adapter_name(void) { return "WLAN1"; }
 
-int dev_adapter_powered(void) { return adapterPowered; }
+int dev_adapter_powered(void) { return adapterPowered && dev_air_exists(); }
 
 /* D4 turns the WLAN adapter off, D0 to D3 on; a change makes NDISUIO report Unbind or Bind
  * (NDISUIO_DEVICE_NOTIFICATION: type, the adapter name in 260 WCHARs, status offset and size). */

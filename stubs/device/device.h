@@ -41,9 +41,11 @@ WCHAR *dev_utf8_to_wide(const char *s);         /* with dev_alloc */
  * of that name is open, the queue is full or the message is larger than its maximum. */
 int dev_queue_post(const WCHAR *name, const void *data, uint32_t size, uint32_t flags);
 
-/* The WLAN adapter: its name, its power (1 on, 0 off), and its IP address (host order, 0 none). */
+/* The WLAN adapter: its name, its power (1 on, 0 off; off too while the air file is missing), and
+ * its IP address (host order, 0 none). */
 const char *dev_adapter_name(void);
 int dev_adapter_powered(void);
+int dev_air_exists(void);                       /* wzc.c */
 uint32_t dev_adapter_address(void);
 void dev_set_adapter_address(uint32_t address);
 

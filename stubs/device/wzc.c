@@ -3,7 +3,10 @@
  * air around the WLAN adapter. The access points are read from the air file (HITCHHIKER_AIR,
  * default stubs/air.txt; format at the top of stubs/air.txt) at every query. Setting the preferred
  * list makes WZC connect to the first preferred network in the air and write its log records
- * (layout of WzcLogEntry) into the queue "WZCLogQueue", one after another from a thread.
+ * (layout of WzcLogEntry) into the queue "WZCLogQueue", one after another from a thread. The
+ * adapter is there only while the air file exists. The preferred list, keys included, lasts across
+ * starts in a file (HITCHHIKER_PREFERRED, default stubs/device/lib/preferred): written when it is
+ * set, read at the first query.
  * Structures are the 32-bit device layouts: pointers are 4 bytes, memory comes from dev_alloc.
  */
 #include <arpa/inet.h>
@@ -212,14 +215,22 @@ static int parse_ap(const char *line, AccessPoint *ap)
     return 1;
 }
 
+static const char *air_path(void)
+{
+    const char *path = getenv("HITCHHIKER_AIR");
+    return path && *path ? path : "stubs/air.txt";
+}
+
+/* The radio's switch outside the program: the adapter is there only while the air file exists. */
+int dev_air_exists(void) { return access(air_path(), F_OK) == 0; }
+
 /* The access points the adapter hears: the air file while it is powered. */
 static int read_air(AccessPoint *aps, int max)
 {
-    const char *path = getenv("HITCHHIKER_AIR");
     char line[512];
     int count = 0;
     FILE *file;
-    if (!dev_adapter_powered() || (file = fopen(path && *path ? path : "stubs/air.txt", "r")) == NULL)
+    if (!dev_adapter_powered() || (file = fopen(air_path(), "r")) == NULL)
         return 0;
     while (count < max && fgets(line, sizeof line, file))
         count += parse_ap(line, &aps[count]);
@@ -358,6 +369,47 @@ int dev_dhcp_offer(uint32_t *address)
     return result;
 }
 
+/* ---- The preferred list across starts ---- */
+
+static const char *preferred_path(void)
+{
+    const char *path = getenv("HITCHHIKER_PREFERRED");
+    return path && *path ? path : "stubs/device/lib/preferred";
+}
+
+/* Locked. Reads the list the last start left, once, before it is first used. */
+static void load_preferred(void)
+{
+    static int loaded;
+    FILE *file;
+    long size;
+    if (loaded)
+        return;
+    loaded = 1;
+    if ((file = fopen(preferred_path(), "rb")) == NULL)
+        return;
+    if (fseek(file, 0, SEEK_END) == 0 && (size = ftell(file)) >= LIST_HEADER && (preferred = malloc(size)) != NULL)
+    {
+        rewind(file);
+        if (fread(preferred, 1, size, file) == (size_t)size && size >= LIST_HEADER + (int64_t)get32(preferred) * CFG_SIZE)
+            preferredSize = size;
+        else
+            free(preferred), preferred = NULL;
+    }
+    fclose(file);
+}
+
+/* Locked. */
+static void save_preferred(void)
+{
+    FILE *file = fopen(preferred_path(), "wb");
+    if (file)
+    {
+        fwrite(preferred, 1, preferredSize, file);
+        fclose(file);
+    }
+}
+
 /* ---- wzcsapi.dll ---- */
 
 static int is_adapter(const uint8_t *entry)
@@ -424,6 +476,7 @@ uint32_t WZCQueryInterface(const WCHAR *server, uint32_t inFlags, uint8_t *entry
     {
         static const uint8_t empty[LIST_HEADER];
         pthread_mutex_lock(&wzcLock);
+        load_preferred();
         set_raw(entry, INTF_STSSIDLIST, preferred ? preferred : empty, preferred ? preferredSize : LIST_HEADER);
         pthread_mutex_unlock(&wzcLock);
         *outFlags |= INTF_PREFLIST;
@@ -445,10 +498,12 @@ uint32_t WZCSetInterface(const WCHAR *server, uint32_t inFlags, uint8_t *entry, 
         return ERROR_INVALID_PARAMETER;
 
     pthread_mutex_lock(&wzcLock);
+    load_preferred();
     free(preferred);
     preferred = malloc(size);
     memcpy(preferred, list, size);
     preferredSize = size;
+    save_preferred();
     generation++;
     start_connect();
     pthread_mutex_unlock(&wzcLock);
