@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Hitchhiker.Tests
 {
+    [Collection("Device")]
     public class KeyTests
     {
         static INetworkKey Enter(KeyType type, string text, int slot)

@@ -16,6 +16,7 @@ using RegistryKey = Quanonor.PocketPC.TheLibrary.Registry.RegistryKey;
 
 namespace Hitchhiker.Tests
 {
+    [Collection("Device")]
     public class LibraryTests
     {
         private class SleepingThread : ExtendedThread
@@ -98,7 +99,7 @@ namespace Hitchhiker.Tests
         [Fact]
         public void StartedProcessRunsAndAMissingProgramFails()
         {
-            string file = Path.Combine(Path.GetTempPath(), "LibraryTests.started");
+            string file = Path.Combine(PutAsideFixture.OwnFolder, "LibraryTests.started");
             File.Delete(file);
             Process process = new Process();
             process.StartInfo = new ProcessStartInfo("touch", file);
@@ -161,7 +162,7 @@ namespace Hitchhiker.Tests
             Assert.Equal(FileAccess.ReadWrite, ExtendedEnum.Parse(typeof(FileAccess), "read, WRITE", true));
             Assert.Throws<ArgumentException>(delegate { ExtendedEnum.Parse(typeof(FileAccess), "Read, Execute", false); });
 
-            DirectoryInfo directory = new DirectoryInfo(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + "/a/b"));
+            DirectoryInfo directory = new DirectoryInfo(Path.Combine(PutAsideFixture.OwnFolder, Path.GetRandomFileName() + "/a/b"));
             Quanonor.PocketPC.TheLibrary.IO.Helper.CreateDirectoryRecursive(directory);
             Assert.True(directory.Exists);
         }

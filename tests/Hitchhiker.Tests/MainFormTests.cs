@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Hitchhiker.Tests
 {
+    [Collection("Device")]
     public class MainFormTests
     {
         /// <summary>
@@ -18,9 +19,7 @@ namespace Hitchhiker.Tests
         /// </summary>
         internal static void UseAir(params string[] accessPoints)
         {
-            string air = Path.GetTempFileName();
-            File.WriteAllLines(air, accessPoints);
-            Environment.SetEnvironmentVariable("HITCHHIKER_AIR", air);
+            File.WriteAllLines(PutAsideFixture.AirFile, accessPoints);
             Directory.CreateDirectory(GlobalSettings.BasePath);
             foreach (string file in Directory.GetFiles(GlobalSettings.BasePath, "*_*.config"))
             {

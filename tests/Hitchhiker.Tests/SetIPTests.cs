@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Hitchhiker.Tests
 {
+    [Collection("Device")]
     public class SetIPTests
     {
         static readonly string Adapter = WzcService.EnumInterfaceGuids()[0];

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace Hitchhiker.Tests
 {
+    [Collection("Device")]
     public class SettingsTests
     {
         const string OldConfig =

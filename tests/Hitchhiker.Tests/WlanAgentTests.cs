@@ -5,6 +5,7 @@ using Xunit;
 
 namespace Hitchhiker.Tests
 {
+    [Collection("Device")]
     public class WlanAgentTests
     {
         /// <summary>

@@ -10,6 +10,7 @@ using Xunit;
 
 namespace Hitchhiker.Tests
 {
+    [Collection("Device")]
     public class WzcTests
     {
         [DllImport("coredll.dll")]
