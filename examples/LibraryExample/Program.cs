@@ -216,6 +216,7 @@ namespace LibraryExample
 				link.Bounds = new Rectangle(10, 10, 60, 20);
 				link.Click += delegate { Console.WriteLine("LinkButton: clicked"); };
 				form.Controls.Add(link);
+				form.Show();
 				form.Press(20, 15);
 			}
 			Console.WriteLine("StopWatch: the helpers took {0} ms", watch.Current.TotalMilliseconds);

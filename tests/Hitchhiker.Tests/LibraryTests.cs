@@ -1,13 +1,17 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Drawing;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using Quanonor.PocketPC.TheLibrary;
 using Quanonor.PocketPC.TheLibrary.Diagnostics;
 using Quanonor.PocketPC.TheLibrary.IO;
 using Quanonor.PocketPC.TheLibrary.Messaging;
 using Quanonor.PocketPC.TheLibrary.Threading;
+using Quanonor.PocketPC.TheLibrary.Windows;
+using Quanonor.PocketPC.TheLibrary.Windows.Forms;
 using Xunit;
 using Registry = Quanonor.PocketPC.TheLibrary.Registry.Registry;
 using RegistryKey = Quanonor.PocketPC.TheLibrary.Registry.RegistryKey;
@@ -135,6 +139,10 @@ namespace Hitchhiker.Tests
                 Assert.Equal(4, port.Read(received, 0, received.Length));
                 Assert.Equal(sent, received.Take(4));
                 Assert.Equal(0, port.Read(received, 0, received.Length));
+
+                // More than the port's 4096-byte buffer holds: the lost bytes are an error.
+                port.Write(new byte[4097], 0, 4097);
+                Assert.Throws<IOException>(delegate { port.ClearCommError(); });
             }
             Assert.Throws<ArgumentException>(delegate { new ComPortStream("COM1:", 12345); });
         }
@@ -153,6 +161,47 @@ namespace Hitchhiker.Tests
                 MainFormTests.WaitFor(delegate { return !ExtendedThreadManager.GetThreads().Contains(thread); });
                 Assert.Equal(ExtendedThreadState.Terminated, thread.State);
             }
+        }
+
+        private class TapForm : System.Windows.Forms.Form
+        {
+            public void Tap(int x, int y)
+            {
+                OnMouseDown(new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, x, y, 0));
+            }
+        }
+
+        [Fact]
+        public void LinkClicksOnlyWhileShown()
+        {
+            using (TapForm form = new TapForm())
+            {
+                int clicks = 0;
+                LinkButton link = new LinkButton();
+                link.Bounds = new Rectangle(10, 10, 60, 20);
+                link.Click += delegate { clicks++; };
+                form.Controls.Add(link);
+                form.Show();
+                form.Tap(20, 15);
+                link.Visible = false;
+                form.Tap(20, 15);
+                Assert.Equal(1, clicks);
+            }
+        }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static Bitmap LoadFromAManagerLeftBehind()
+        {
+            return new BitmapResourceManager(typeof(LibraryTests).Assembly)["Hitchhiker.Tests.Dot.bmp"];
+        }
+
+        [Fact]
+        public void BitmapOutlivesAManagerLeftBehind()
+        {
+            Bitmap dot = LoadFromAManagerLeftBehind();
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            Assert.Equal(dot.GetPixel(0, 0), dot.GetPixel(0, 0));
         }
 
         [Fact]

@@ -62,8 +62,9 @@ namespace Quanonor.PocketPC.TheLibrary.Diagnostics
 			}
 			
 			// Offset 0 is read as the process handle and offset 8 as the process id, each as a
-			// 32-bit value.
+			// 32-bit value. The thread handle at offset 4 is not kept, so it is closed.
 			_handle = new IntPtr(BitConverter.ToInt32(bytes, 0));
+			NativeMethods.CloseHandle(new IntPtr(BitConverter.ToInt32(bytes, 4)));
 			_id = BitConverter.ToUInt32(bytes, 8);
 		}
 

@@ -103,8 +103,18 @@ namespace Quanonor.PocketPC.TheLibrary.IO
                 throw Win32Error.CreateNativeException();
             }
 
-            SetBaudRate();
-            SetTimeouts();
+            // A port that cannot be set up is closed again, so it is not left locked.
+            try
+            {
+                SetBaudRate();
+                SetTimeouts();
+            }
+            catch
+            {
+                NativeMethods.CloseHandle(handle);
+                handle = IntPtr.Zero;
+                throw;
+            }
         }
 
         /// <summary>
@@ -175,15 +185,21 @@ namespace Quanonor.PocketPC.TheLibrary.IO
 
         public void ClearCommError()
         {
-            // The 40-byte buffer receives the port status. It and the error bits are both
-            // discarded, and only a failed call throws.
-            LocalHandle lh = new LocalHandle(AllocFlags.Fixed, 40);
-
-            uint dwErrors;
-
-            if (NativeMethods.ClearCommError(handle, out dwErrors, lh.Pointer) == false)
+            // The 40-byte buffer receives the port status, which is discarded. A failed call
+            // throws, and so does any error bit the port reports.
+            using (LocalHandle lh = new LocalHandle(AllocFlags.Fixed, 40))
             {
-                throw Win32Error.CreateNativeException();
+                uint dwErrors;
+
+                if (NativeMethods.ClearCommError(handle, out dwErrors, lh.Pointer) == false)
+                {
+                    throw Win32Error.CreateNativeException();
+                }
+
+                if (dwErrors != 0)
+                {
+                    throw new IOException(String.Format("Communication error 0x{0:X}", dwErrors));
+                }
             }
         }
         #endregion

@@ -13,8 +13,8 @@ namespace Quanonor.PocketPC.TheLibrary.IO
 		public UInt32 DcbLength;
 		public DcbBaudRate BaudRate;
 		/// <summary>
-		/// Packed bit field. The properties below each read or write one flag or a two-bit group
-		/// within it.
+		/// Packed bit field, the native order from bit 0 (Binary) to bit 14 (AbortOnError). The
+		/// properties below each read or write one flag or a two-bit group within it.
 		/// </summary>
 		public UInt32 Flag;
 		public UInt16 Reserved;
@@ -49,82 +49,82 @@ namespace Quanonor.PocketPC.TheLibrary.IO
 
 		public bool Binary
 		{
-			get { return GetBoolean(Flag, 0x8000); }
-			set { Flag = SetBoolean(Flag, 0x8000, value); }
+			get { return GetBoolean(Flag, 0x1); }
+			set { Flag = SetBoolean(Flag, 0x1, value); }
 		}
 
 		public bool ParityChecking
 		{
-			get { return GetBoolean(Flag, 0x4000); }
-			set { Flag = SetBoolean(Flag, 0x4000, value); }
+			get { return GetBoolean(Flag, 0x2); }
+			set { Flag = SetBoolean(Flag, 0x2, value); }
 		}
 
 		public bool OutxCtsFlow
 		{
-			get { return GetBoolean(Flag, 0x2000); }
-			set { Flag = SetBoolean(Flag, 0x2000, value); }
+			get { return GetBoolean(Flag, 0x4); }
+			set { Flag = SetBoolean(Flag, 0x4, value); }
 		}
 
 		public bool OutxDsrFlow
 		{
-			get { return GetBoolean(Flag, 0x1000); }
-			set { Flag = SetBoolean(Flag, 0x1000, value); }
+			get { return GetBoolean(Flag, 0x8); }
+			set { Flag = SetBoolean(Flag, 0x8, value); }
 		}
 
 		public DtrControl DtrControl
 		{
-			// Two-bit group at bits 10–11, so a Flag of 0x800 reads as 2.
-			get { return (DtrControl)Enum.ToObject(typeof(DtrControl), (Flag & 0xC00) >> 10); }
-			set { Flag = (Flag & (0xFFFF ^ 0xC00)) | ((uint)value << 10); }
+			// Two-bit group at bits 4–5, so a Flag of 0x20 reads as 2.
+			get { return (DtrControl)Enum.ToObject(typeof(DtrControl), (Flag & 0x30) >> 4); }
+			set { Flag = (Flag & (0xFFFF ^ 0x30)) | ((uint)value << 4); }
 		}
 
 		public bool DsrSensitivity
-		{
-			get { return GetBoolean(Flag, 0x200); }
-			set { Flag = SetBoolean(Flag, 0x200, value); }
-		}
-
-		public bool TXContinueOnXoff
-		{
-			get { return GetBoolean(Flag, 0x100); }
-			set { Flag = SetBoolean(Flag, 0x100, value); }
-		}
-
-		public bool OutX
-		{
-			get { return GetBoolean(Flag, 0x80); }
-			set { Flag = SetBoolean(Flag, 0x80, value); }
-		}
-
-		public bool InX
 		{
 			get { return GetBoolean(Flag, 0x40); }
 			set { Flag = SetBoolean(Flag, 0x40, value); }
 		}
 
+		public bool TXContinueOnXoff
+		{
+			get { return GetBoolean(Flag, 0x80); }
+			set { Flag = SetBoolean(Flag, 0x80, value); }
+		}
+
+		public bool OutX
+		{
+			get { return GetBoolean(Flag, 0x100); }
+			set { Flag = SetBoolean(Flag, 0x100, value); }
+		}
+
+		public bool InX
+		{
+			get { return GetBoolean(Flag, 0x200); }
+			set { Flag = SetBoolean(Flag, 0x200, value); }
+		}
+
 		public bool ReplaceErrorChar
 		{
-			get { return GetBoolean(Flag, 0x20); }
-			set { Flag = SetBoolean(Flag, 0x20, value); }
+			get { return GetBoolean(Flag, 0x400); }
+			set { Flag = SetBoolean(Flag, 0x400, value); }
 		}
 
 		public bool Null
 		{
-			get { return GetBoolean(Flag, 0x10); }
-			set { Flag = SetBoolean(Flag, 0x10, value); }
+			get { return GetBoolean(Flag, 0x800); }
+			set { Flag = SetBoolean(Flag, 0x800, value); }
 		}
 
 		public RtsControl RtsControl
 		{
-			// Two-bit group at bits 2–3, so a Flag of 0x8 reads as 2.
-			get { return (RtsControl)Enum.ToObject(typeof(RtsControl), (Flag & 0xC) >> 2); }
-			set { Flag = (Flag & (0xFFFF ^ 0xC)) | ((uint)value << 2); }
+			// Two-bit group at bits 12–13, so a Flag of 0x2000 reads as 2.
+			get { return (RtsControl)Enum.ToObject(typeof(RtsControl), (Flag & 0x3000) >> 12); }
+			set { Flag = (Flag & (0xFFFF ^ 0x3000)) | ((uint)value << 12); }
 		}
 
 		public bool AbortOnError
 		{
-			get { return GetBoolean(Flag, 0x2); }
-			set { Flag = SetBoolean(Flag, 0x2, value); }
+			get { return GetBoolean(Flag, 0x4000); }
+			set { Flag = SetBoolean(Flag, 0x4000, value); }
 		} 
 
 		public static Dcb FromBinary(Byte[] data)

@@ -264,7 +264,8 @@ namespace Quanonor.PocketPC.TheLibrary.Threading
 				{
 					if(this.IsInterrupted)
 						throw new ThreadInterruptedException();
-					int delta = millisecondsTimeout - (int) timer.Current.TotalMilliseconds;
+					// An infinite timeout sleeps in slices until interrupted.
+					int delta = (millisecondsTimeout == Timeout.Infinite) ? (int) WakeInterval.TotalMilliseconds : millisecondsTimeout - (int) timer.Current.TotalMilliseconds;
 					if(delta <= 0)
 						break;
 					Thread.Sleep(Math.Min((int) WakeInterval.TotalMilliseconds, delta));

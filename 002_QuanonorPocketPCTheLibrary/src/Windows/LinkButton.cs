@@ -37,7 +37,7 @@ namespace Quanonor.PocketPC.TheLibrary.Windows
 				return;
 			}
 
-			if (! this.Enabled)
+			if (! this.Enabled || ! this.Visible)
 				return;
 
 			if (this.Bounds.Contains(e.X, e.Y))

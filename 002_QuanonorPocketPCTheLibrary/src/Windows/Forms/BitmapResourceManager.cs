@@ -45,13 +45,19 @@ namespace Quanonor.PocketPC.TheLibrary.Windows.Forms
             Dispose(true);
         }
 
+        /// <summary>
+        /// The finalizer leaves the bitmaps alone, since callers may still be using them.
+        /// </summary>
         protected virtual void Dispose(bool disposing)
         {
-            foreach (Bitmap bitmap in _bitmaps.Values)
+            if (disposing)
             {
-                bitmap.Dispose();
+                foreach (Bitmap bitmap in _bitmaps.Values)
+                {
+                    bitmap.Dispose();
+                }
+                _bitmaps.Clear();
             }
-            _bitmaps.Clear();
         }
 
         #endregion
