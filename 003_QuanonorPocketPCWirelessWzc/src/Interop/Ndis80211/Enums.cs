@@ -36,13 +36,13 @@ namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Ndis80211
 		/// </summary>
 		DirectSequencing,
 		/// <summary>
-		/// Orthogonal Frequency Division Multiplexing, 802.11g.
-		/// </summary>
-		Ofdm24Ghz,
-		/// <summary>
 		/// Orthogonal Frequency Division Multiplexing, 802.11a.
 		/// </summary>
 		Ofdm5Ghz,
+		/// <summary>
+		/// Orthogonal Frequency Division Multiplexing, 802.11g.
+		/// </summary>
+		Ofdm24Ghz,
 	}
 
 	/// <summary>
