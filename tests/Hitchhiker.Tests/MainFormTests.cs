@@ -125,6 +125,56 @@ namespace Hitchhiker.Tests
                 WaitFor(delegate { return List(form).Items.Count == 1; });
                 Assert.Equal("WLAN1", GlobalSettings.Default.LastAdapterName);
             }
+
+            // Once closed, the dialog stops looking for the adapter.
+            using (RetryWlanForm retry = new RetryWlanForm())
+            {
+                Assert.Equal(DialogResult.OK, retry.ShowDialog());
+                Quanonor.PocketPC.Wireless.Wzc.WzcService found = retry.WzcService;
+                DateTime end = DateTime.Now.AddMilliseconds(600);
+                while (DateTime.Now < end)
+                {
+                    Application.DoEvents();
+                    Thread.Sleep(20);
+                }
+                Assert.Same(found, retry.WzcService);
+                found.Dispose();
+            }
+        }
+
+        [Fact]
+        public void SetIPWithoutAWlanAdapterOnlySaysSo()
+        {
+            UseAir("Gone 02:00:00:00:08:02 -60 open - 192.168.1.20");
+            string adapter = "{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\WLAN1";
+            string caption = null;
+            using (MainForm form = new MainForm())
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+            {
+                form.Show();
+                WaitFor(delegate { return List(form).Items.Count == 1; });
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    Form box = Application.OpenForms.Cast<Form>().FirstOrDefault(delegate(Form f) { return f.Modal; });
+                    if (box != null)
+                    {
+                        caption = box.Text;
+                        box.Close();
+                    }
+                };
+                timer.Start();
+                SetDevicePower(adapter, 1, 4);
+                try
+                {
+                    Click(form.Menu, "Set IP...");
+                }
+                finally
+                {
+                    SetDevicePower(adapter, 1, 0);
+                }
+            }
+            Assert.Equal("Error", caption);
         }
 
         [Fact]
@@ -146,6 +196,37 @@ namespace Hitchhiker.Tests
                 Assert.False(GlobalSettings.Default.ShowDisclaimer);
                 Assert.Equal(new string[] { "Alpha Available", "Gamma No WEP Key", "Beta Weak" }, Rows(form));
                 Assert.Equal(new int[] { 0, 1, 27 }, List(form).Items.Cast<ListViewItem>().Select(delegate(ListViewItem i) { return i.ImageIndex; }).ToArray());
+            }
+        }
+
+        [Fact]
+        public void RowsTiedOnScoreGoBySsidThenBssid()
+        {
+            // Rows still loading have no agent and score 0; a settings change sorts every row.
+            Type rowType = typeof(MainForm).Assembly.GetType("Quanonor.PocketPC.Wireless.Hitchhiker.WlanAgentListViewItem");
+            using (ListView list = new ListView())
+            {
+                foreach (string row in new string[] { "Other 9", "Twin 9", "Twin 258", "Twin 513" })
+                {
+                    int low = int.Parse(row.Split(' ')[1]);
+                    byte[] mac = { 2, 0, 0, 0, (byte)(low >> 8), (byte)low };
+                    list.Items.Add((ListViewItem)Activator.CreateInstance(rowType, null, row.Split(' ')[0], mac));
+                }
+                try
+                {
+                    GlobalSettings.Default.IgnoreWeakAccessPoint = !GlobalSettings.Default.IgnoreWeakAccessPoint;
+                    GlobalSettings.Default.IgnoreWeakAccessPoint = !GlobalSettings.Default.IgnoreWeakAccessPoint;
+                    Assert.Equal(new string[] { "Twin 0009", "Twin 0102", "Twin 0201", "Other 0009" },
+                        list.Items.Cast<ListViewItem>().Select(delegate(ListViewItem i)
+                        {
+                            byte[] mac = (byte[])rowType.GetProperty("MacAddress").GetValue(i, null);
+                            return i.Text + " " + mac[4].ToString("X2") + mac[5].ToString("X2");
+                        }).ToArray());
+                }
+                finally
+                {
+                    list.Items.Clear();
+                }
             }
         }
 

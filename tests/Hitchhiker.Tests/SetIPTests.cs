@@ -1,8 +1,13 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Microsoft.Win32;
+using Quanonor.PocketPC.TheLibrary.Messaging;
+using Quanonor.PocketPC.TheLibrary.NdisUio;
+using Quanonor.PocketPC.TheLibrary.NdisUio.Interop;
 using Quanonor.PocketPC.Wireless.Hitchhiker;
 using Quanonor.PocketPC.Wireless.Wzc;
 using Xunit;
@@ -106,6 +111,74 @@ namespace Hitchhiker.Tests
                 before.Configure(Adapter);
                 GlobalSettings.Default.ControlWirelessLanPower = controlPower;
             }
+        }
+
+        [Fact]
+        public void TypingADnsServerWhereNoneIsStoredEnablesOk()
+        {
+            NetworkProfile before = NetworkProfile.GetCurrent(Adapter);
+            NetworkProfile profile = NetworkProfile.GetCurrent(Adapter);
+            profile.EnableDhcp = false;
+            profile.IPAddress = new string[] { "192.168.7.20" };
+            profile.SubnetMask = new string[] { "255.255.255.0" };
+            profile.DefaultGateway = new string[] { "192.168.7.1" };
+            profile.Dns = null;
+            profile.Configure(Adapter);
+            try
+            {
+                using (SetIPForm form = OpenForm())
+                {
+                    Assert.False(Find<Button>(form, "okButton").Enabled);
+                    Find<TextBox>(form, "dnsServer1TextBox").Text = "192.168.7.53";
+                    Assert.True(Find<Button>(form, "okButton").Enabled);
+                }
+            }
+            finally
+            {
+                before.Configure(Adapter);
+            }
+        }
+
+        [Fact]
+        public void ProfileWritesOnlyWhatDiffersFromTheDefaults()
+        {
+            NetworkProfile before = NetworkProfile.GetCurrent(Adapter);
+            try
+            {
+                NetworkProfile profile = new NetworkProfile();
+                profile.AutoMask[0] = "255.255.255.0";
+                profile.AutoIP = null;
+                profile.Configure(Adapter);
+                Assert.Equal(new string[] { "255.255.0.0" }, NetworkProfile.DefaultAutoMask);
+                using (RegistryKey key = Registry.LocalMachine.OpenSubKey(@"Comm\" + Adapter + @"\Parms\TCPIP"))
+                {
+                    Assert.Equal(new string[] { "255.255.255.0" }, (string[])key.GetValue("AutoMask"));
+                    Assert.Null(key.GetValue("AutoIP"));
+                    Assert.Null(key.GetValue("AutoSubnet"));
+                }
+            }
+            finally
+            {
+                before.Configure(Adapter);
+            }
+        }
+
+        [Fact]
+        public void DeviceNotificationWritesTheBytesItWasReadFrom()
+        {
+            byte[] data = new byte[NdisUioDeviceNotification.Size + 2];
+            data[0] = (byte)NotificationType.Bind;
+            Encoding.Unicode.GetBytes(Adapter).CopyTo(data, 4);
+            BitConverter.GetBytes(NdisUioDeviceNotification.Size).CopyTo(data, 524);
+            BitConverter.GetBytes(2).CopyTo(data, 528);
+            data[532] = 7;
+            data[533] = 9;
+            Assert.Equal(data, new NdisUioDeviceNotification(data, MessageQueueFlags.None).GetBytes());
+
+            // A notification that ends after the name has an empty status buffer.
+            NdisUioDeviceNotification truncated = new NdisUioDeviceNotification(data.Take(524).ToArray(), MessageQueueFlags.None);
+            Assert.Empty(truncated.GetStatusBuffer());
+            Assert.Equal(Adapter, new NdisUioDeviceNotification(truncated.GetBytes(), MessageQueueFlags.None).DeviceName);
         }
 
         [Fact]

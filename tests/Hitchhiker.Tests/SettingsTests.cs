@@ -49,6 +49,24 @@ namespace Hitchhiker.Tests
         }
 
         [Fact]
+        public void UnreadableSettingsFileGivesTheDefaults()
+        {
+            Assert.NotNull(GlobalSettings.Default);
+            string path = Path.Combine(GlobalSettings.BasePath, "SettingsTests.config");
+            File.WriteAllText(path, "<GlobalSettings><ShowDisclaimer>false");
+            try
+            {
+                GlobalSettings settings = GlobalSettings.CreateOrLoadFromFile("SettingsTests.config");
+                Assert.True(settings.ShowDisclaimer);
+                Assert.Contains(">true</ShowDisclaimer>", File.ReadAllText(path));
+            }
+            finally
+            {
+                File.Delete(path);
+            }
+        }
+
+        [Fact]
         public void AgentSettingsAreSavedAndLoadedAgain()
         {
             AgentSettings settings = AgentSettings.CreateOrLoadFromFile("Test Net/1", "00005E0053FF");
@@ -62,15 +80,20 @@ namespace Hitchhiker.Tests
                 settings.NumberOfFailedConnections++;
                 settings.LastConnect = new DateTime(2024, 5, 6, 7, 8, 9, DateTimeKind.Local);
                 settings.LastIPAddressScope = IPAddressScope.Private;
+                settings.BeginUpdate();
+                settings.EnableDhcp = false;
+                Assert.True(settings.IsModified);
+                settings.EndUpdate();
+                Assert.False(settings.IsModified);
 
                 AgentSettings reloaded = AgentSettings.CreateOrLoadFromFile("Test Net/1", "00005E0053FF");
-                Assert.Equal(5, modified);
+                Assert.Equal(6, modified);
                 Assert.Equal(Priority.High, reloaded.Priority);
                 Assert.True(reloaded.IsIgnored);
                 Assert.Equal(1, reloaded.NumberOfFailedConnections);
                 Assert.Equal(settings.LastConnect, reloaded.LastConnect);
                 Assert.Equal(IPAddressScope.Private, reloaded.LastIPAddressScope);
-                Assert.True(reloaded.EnableDhcp);
+                Assert.False(reloaded.EnableDhcp);
             }
             finally
             {

@@ -9,14 +9,16 @@ namespace Hitchhiker.Tests
     public class WlanAgentTests
     {
         /// <summary>
-        /// Only "HTTP/1.0 2" is direct; otherwise the first Location decides: a host matching
-        /// AcceptableRedirectedDomainsRegex is direct, any other host or none is redirected.
+        /// Only "HTTP/1.0 2" or "HTTP/1.1 2" is direct; otherwise the first Location decides: a host
+        /// matching AcceptableRedirectedDomainsRegex is direct, any other host (a relative address
+        /// is on the target's) or none is redirected.
         /// </summary>
         [Theory]
         [InlineData("HTTP/1.0 200 OK\r\n\r\n", AgentState.SuccessfulDirectConnection)]
         [InlineData("HTTP/1.0 302 Found\r\nLocation: http://portal.example/login\r\n\r\n", AgentState.SuccessfulRedirectedConnection)]
         [InlineData("HTTP/1.0 302 Found\r\nLocation: http://www.google.com/pda\r\n\r\n", AgentState.SuccessfulDirectConnection)]
-        [InlineData("HTTP/1.1 200 OK\r\n\r\n", AgentState.SuccessfulRedirectedConnection)]
+        [InlineData("HTTP/1.1 200 OK\r\n\r\n", AgentState.SuccessfulDirectConnection)]
+        [InlineData("HTTP/1.1 302 Found\r\nLocation: login.html\r\n\r\n", AgentState.SuccessfulRedirectedConnection)]
         [InlineData(null, AgentState.FailedConnectWebServer)]
         public void ConnectionTestEndsInItsOutcome(string response, AgentState outcome)
         {
@@ -32,6 +34,26 @@ namespace Hitchhiker.Tests
                 wzc.Connect(config);
                 MainFormTests.WaitFor(delegate { return agent.State == outcome; });
                 Assert.Equal("192.168.1.20", agent.IPAddress);
+                agent.Dispose();
+            }
+        }
+
+        [Fact]
+        public void WithoutDhcpTheTestGoesOnWithDns()
+        {
+            MainFormTests.UseAir("Static 02:00:00:00:02:02 -60 open - 192.168.1.20");
+            using (WzcService wzc = WzcService.CreateDefaultWzcService())
+            using (IPAddressMonitor ipAddressMonitor = new IPAddressMonitor(wzc.AdapterName))
+            using (WzcMessageQueueMonitor logMonitor = new WzcMessageQueueMonitor())
+            using (TestWebServer server = new TestWebServer("HTTP/1.0 200 OK\r\n\r\n"))
+            {
+                WlanConfig config = wzc.GetVisibleNetworks()[0];
+                WlanAgent agent = new WlanAgent(config, ipAddressMonitor, logMonitor, false, false);
+                agent.Settings.EnableDhcp = false;
+                agent.Prepare();
+                wzc.Connect(config);
+                MainFormTests.WaitFor(delegate { return agent.State == AgentState.SuccessfulDirectConnection; });
+                Assert.Null(agent.IPAddress);
                 agent.Dispose();
             }
         }

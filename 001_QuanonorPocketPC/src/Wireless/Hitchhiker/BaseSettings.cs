@@ -60,11 +60,12 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
         public event EventHandler Modified;
 
         /// <summary>
-        /// While updates are pending, nothing is saved or raised; EndUpdate raises the event
-        /// afterwards.
+        /// Marks the settings as modified. While updates are pending, nothing is saved or raised;
+        /// EndUpdate raises the event afterwards.
         /// </summary>
         protected virtual void OnModified(EventArgs args)
         {
+          _isModified = true;
           if (IsUpdating == true) return;
 
             if (AutoSave == true)

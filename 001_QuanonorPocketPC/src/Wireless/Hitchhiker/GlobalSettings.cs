@@ -120,10 +120,11 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
 						Logger.WriteLine( "Built-in serializer took {0:F2} seconds to complete", watch.Current.TotalSeconds );
 					}
-					catch( System.Xml.XmlException )
+					catch( InvalidOperationException )
 					{
-						// Malformed XML silently falls back to defaults. The Save below then
-						// overwrites the unreadable file with them.
+						// Malformed XML, which Deserialize reports as an InvalidOperationException,
+						// silently falls back to defaults. The Save below then overwrites the
+						// unreadable file with them.
 						result = new GlobalSettings();
 					}
 				}
@@ -173,11 +174,11 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 				}
 			}
 
+			// Must come before Save, which throws while FullPath is empty.
+			result.SetFullPath( fileFullPath );
 			// Enabled only after loading or copying is done, so the assignments above run before
 			// auto-save is on.
 			result.AutoSave = true;
-			// Must come before Save, which throws while FullPath is empty.
-			result.SetFullPath( fileFullPath );
 
 			result.Version = 1;
 
@@ -289,7 +290,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			}
 			set
 			{
-				if( !value.StartsWith( "http://" ) )
+				if( value.IndexOf( "://" ) < 0 )
 				{
 					value  =  "http://" + value;
 				}

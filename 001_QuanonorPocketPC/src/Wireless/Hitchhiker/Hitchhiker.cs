@@ -101,8 +101,8 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             {
                 if (otherItem == this) continue;
 
-                // An item without an agent scores 0 and has a null Config, which the SSID
-                // tie-break below would dereference.
+                // An item without an agent scores 0 and has a null Config, so the tie-break below
+                // uses the SSID and MAC address the item was made with.
                 int thisScore = (Agent != null) ? Agent.GetScore() : 0;
                 int otherScore = (otherItem.Agent != null) ? otherItem.Agent.GetScore() : 0;
 
@@ -115,21 +115,22 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 {
                     // On equal scores the greater SSID goes first, so ties come out in descending
                     // ordinal order, e.g. "Beta" is placed above "Alpha".
-                    int ssidCompare = string.Compare(this.Config.Ssid, otherItem.Config.Ssid);
+                    int ssidCompare = string.Compare(this.Text, otherItem.Text);
                     if (ssidCompare > 0)
                         shouldInsertBefore = true;
                     else if (ssidCompare == 0)
                     {
-                        // On equal SSID the first MAC byte that is lower on this side puts it
-                        // first; a higher byte does not stop the loop, so later bytes can still
-                        // decide. The MAC arrays must hold at least 6 bytes.
+                        // On equal SSID the first MAC byte that differs decides: a lower byte on
+                        // this side puts it first. The MAC arrays must hold at least 6 bytes.
                         for (int i = 0; i < 6; i++)
                         {
-                            if (this.Config.MacAddress[i] < otherItem.Config.MacAddress[i])
+                            if (this.MacAddress[i] < otherItem.MacAddress[i])
                             {
                                 shouldInsertBefore = true;
                                 break;
                             }
+                            if (this.MacAddress[i] > otherItem.MacAddress[i])
+                                break;
                         }
                     }
                 }

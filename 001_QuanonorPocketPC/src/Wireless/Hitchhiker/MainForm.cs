@@ -328,7 +328,11 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 		{
 			using (SetIPForm setIPForm = new SetIPForm())
 			{
-				setIPForm.ShowDialog();
+				// Without a WLAN adapter the form closes, and so disposes itself, as it is made.
+				if (!setIPForm.IsDisposed)
+				{
+					setIPForm.ShowDialog();
+				}
 			}
 		}
 

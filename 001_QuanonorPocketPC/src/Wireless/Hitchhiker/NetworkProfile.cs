@@ -15,8 +15,8 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
     public const int DefaultAutoConfigure = 1;
     public const int DefaultAutoInterval = 300;
     /// <summary>
-    /// These array defaults are shared and mutable: a new profile holds the same array instances,
-    /// so changing an element changes the default for every profile.
+    /// A new profile holds copies of these array defaults, so changing one of its elements leaves
+    /// the defaults as they are.
     /// </summary>
     public static string[] DefaultAutoIP = new string[] { String.Empty };
     public static string[] DefaultAutoMask = new string[] { "255.255.0.0" };
@@ -33,9 +33,9 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
     int _autoConfigure = DefaultAutoConfigure;
     int _autoInterval = DefaultAutoInterval;
-    string[] _autoIP = NetworkProfile.DefaultAutoIP;
-    string[] _autoMask = NetworkProfile.DefaultAutoMask;
-    string[] _autoSubnet = NetworkProfile.DefaultAutoSubnet;
+    string[] _autoIP = (string[])NetworkProfile.DefaultAutoIP.Clone();
+    string[] _autoMask = (string[])NetworkProfile.DefaultAutoMask.Clone();
+    string[] _autoSubnet = (string[])NetworkProfile.DefaultAutoSubnet.Clone();
     string[] _defaultGateway;
     int _dhcpGlobalInitDelayInterval = DefaultDhcpGlobalInitDelayInterval;
     int _dhcpInitDelayInterval = DefaultDhcpInitDelayInterval;
@@ -128,16 +128,16 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
     }
 
     /// <summary>
-    /// A value equal to its default is deleted rather than written, so the registry holds only
-    /// overrides; deleting a missing value does not throw.
+    /// A null value, or one equal to its default, is deleted rather than written, so the registry
+    /// holds only overrides; deleting a missing value does not throw.
     /// </summary>
     static void SetRegistryValue(RegistryKey key, string name, object value, object defaultValue)
     {
-      // For arrays Equals compares references, so only the shared default array itself counts as
-      // equal and is deleted.
+      // String arrays are compared item by item.
       if (
-          (value == null && defaultValue == null) ||
-          (value != null && value.Equals(defaultValue))
+          (value == null) ||
+          value.Equals(defaultValue) ||
+          (value is string[] && Helper.IsDifferent((string[])value, defaultValue as string[]) == false)
       )
       {
         key.DeleteValue(name, false);
@@ -150,13 +150,12 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
     /// <summary>
     /// Only the first element is ever written; extra elements are dropped. The value is deleted
-    /// when both sides are empty or null, or when it matches the default.
+    /// when it is empty or null, or when it matches the default.
     /// </summary>
     static void SetRegistryStringValueForWM2003(RegistryKey key, string name, string[] value, string[] defaultValue)
     {
       if (
-          (value == null || value.Length == 0 || value[0] == null) &&
-          (defaultValue == null || defaultValue.Length == 0 || defaultValue[0] == null)
+          (value == null || value.Length == 0 || value[0] == null)
       )
       {
         key.DeleteValue(name, false);
@@ -167,8 +166,6 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
       }
       else
       {
-        // Reached with a null or empty value only when the default is non-empty, in which case
-        // value[0] throws.
         key.SetValue(name, value[0]);
       }
     }

@@ -48,7 +48,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             }
             set
             {
-                if (!value.StartsWith("http://"))
+                if (value.IndexOf("://") < 0)
                 {
                     value = "http://" + value;
                 }
@@ -630,13 +630,13 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             }
             // AutoSave and the path are set before the migration. This way the setter calls below
             // count as modifications of a settings object that already knows where it is saved.
-            r.AutoSave = true;
             r.SetFullPath(fullPath);
+            r.AutoSave = true;
             #region update version
 
-            // Each old version gets only its own single step, and then Version jumps straight to
+            // Each old version runs its own step and every later one, and then Version is set to
             // 3. A value is replaced only if it still equals the old default, so a value the user
-            // changed is kept. Steps for later versions are not run on top of the earlier ones.
+            // changed is kept.
             if (r.Version == 0)
             {
                 // A version 0 file that still has the old 5 s default is raised to 10 s. Note that
@@ -647,14 +647,14 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                     r.RemoveVanishedAgentInterval = TimeSpan.FromSeconds(10);
                 }
             }
-            else if (r.Version == 1)
+            if (r.Version <= 1)
             {
                 if (r.AbortConnectDnsInterval.TotalSeconds == 8)
                 {
                     r.AbortConnectDnsInterval = TimeSpan.FromSeconds(12);
                 }
             }
-            else if (r.Version == 2)
+            if (r.Version <= 2)
             {
                 // This matches the normalized string form of the old default address, with the
                 // trailing slash.

@@ -48,13 +48,18 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 		{
 			base.OnPaint( e );
 
-			e.Graphics.DrawRectangle( new Pen( this.ForeColor ), new Rectangle( 1, 1, this.Width-3, this.Height-3 ) );
-			e.Graphics.DrawRectangle( new Pen( this.ForeColor ), new Rectangle( 2, 2, this.Width-5, this.Height-5 ) );
+			using( Pen pen = new Pen( this.ForeColor ) )
+			{
+				e.Graphics.DrawRectangle( pen, new Rectangle( 1, 1, this.Width-3, this.Height-3 ) );
+				e.Graphics.DrawRectangle( pen, new Rectangle( 2, 2, this.Width-5, this.Height-5 ) );
+			}
 		}
 
 		private void PublicNetworkForm_Load(object sender, EventArgs e)
 		{
 			this.enableAllowedNetworksCheckBox.Checked = GlobalSettings.Default.AllowTrustedNetworksOnly;
+			// Setting the box to its current value raises no change, so the text box is set here too.
+			this.allowedNetworksTextBox.Enabled = this.enableAllowedNetworksCheckBox.Checked;
 			string[] trustedNetworks = GlobalSettings.Default.TrustedNetworks;
 
 			System.Text.StringBuilder trustedNetworksBuilder = new System.Text.StringBuilder();

@@ -53,8 +53,22 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			base.OnPaint( e );
 
 			// Two nested one-pixel rectangles form the frame, because FormBorderStyle is None.
-			e.Graphics.DrawRectangle( new Pen( this.ForeColor ), new Rectangle( 1, 1, this.Width - 3, this.Height - 3 ) );
-			e.Graphics.DrawRectangle( new Pen( this.ForeColor ), new Rectangle( 2, 2, this.Width - 5, this.Height - 5 ) );
+			using( Pen pen = new Pen( this.ForeColor ) )
+			{
+				e.Graphics.DrawRectangle( pen, new Rectangle( 1, 1, this.Width - 3, this.Height - 3 ) );
+				e.Graphics.DrawRectangle( pen, new Rectangle( 2, 2, this.Width - 5, this.Height - 5 ) );
+			}
+		}
+
+		/// <summary>
+		/// Polls only while shown: closing the dialog hides it and stops the timer, showing it again
+		/// starts it.
+		/// </summary>
+		protected override void OnVisibleChanged( EventArgs e )
+		{
+			base.OnVisibleChanged( e );
+
+			retryTimer.Enabled = this.Visible;
 		}
 
 		private void cancelButton_Click( object sender, EventArgs e )

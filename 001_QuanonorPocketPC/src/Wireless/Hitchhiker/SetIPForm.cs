@@ -65,8 +65,8 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             if (adapterNames.Length == 0)
             {
                 MessageBox.Show("No active interfaces", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
-                // Close from the constructor leaves the form unusable; return stops setup so the
-                // profile is never loaded.
+                // Close from the constructor disposes the form, or leaves it unusable where Load
+                // then closes it; return stops setup so the profile is never loaded.
                 Close();
                 return;
             }
@@ -91,8 +91,11 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
         {
             base.OnPaint(e);
             // Draw a border with 2-pixel width
-            e.Graphics.DrawRectangle(new Pen(ForeColor), new Rectangle(1, 1, Width - 3, Height - 3));
-            e.Graphics.DrawRectangle(new Pen(ForeColor), new Rectangle(2, 2, Width - 5, Height - 5));
+            using (Pen pen = new Pen(ForeColor))
+            {
+                e.Graphics.DrawRectangle(pen, new Rectangle(1, 1, Width - 3, Height - 3));
+                e.Graphics.DrawRectangle(pen, new Rectangle(2, 2, Width - 5, Height - 5));
+            }
         }
 
         private bool ValidateIPAddress(TextBox value, string errorMessage, bool allowsEmpty, bool allowsLoopback)
@@ -324,9 +327,9 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                         // Check that both lists are in fact empty
                         return false;
                 }
-                // Reached with an empty list only when the profile has servers; when dns is
-                // non-empty and the profile's Dns is null this dereference throws.
-                if (dns.Count != _networkProfile.Dns.Length)
+                // Reached with an empty list only when the profile has servers, and with a
+                // non-empty list also when the profile has none.
+                if ((_networkProfile.Dns == null) || (dns.Count != _networkProfile.Dns.Length))
                     return true;
                 if ((dns.Count > 0) && (dns[0] != _networkProfile.Dns[0]))
                     return true;
@@ -456,6 +459,11 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
         private void SetIPForm_Load(object sender, EventArgs e)
         {
+            if (_networkProfile == null)
+            {
+                Close();
+                return;
+            }
             int cx = 13;
             try
             {
@@ -583,12 +591,12 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 catch (System.FormatException) { return -1; }
                 if (i == 0) { firstOctetValue = octetValue; }
             }
-            // Classful ranges by first octet: below 128 returns 0, below 192 returns 1, below 223
+            // Classful ranges by first octet: below 128 returns 0, below 192 returns 1, below 224
             // returns 2, below 248 returns 3, otherwise 4; -1 means the text did not parse as four
             // byte-sized octets.
             if (firstOctetValue < 128) { return 0; }
             else if (firstOctetValue < 192) { return 1; }
-            else if (firstOctetValue < 223) { return 2; }
+            else if (firstOctetValue < 224) { return 2; }
             else if (firstOctetValue < 248) { return 3; }
             else { return 4; }
         }

@@ -277,8 +277,11 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			base.OnPaint (e);
 			// Two nested rectangles draw a two-pixel frame, since the form has no border of its
 			// own.
-			e.Graphics.DrawRectangle(new Pen(ForeColor), new Rectangle(1, 1, Width - 3, Height - 3));
-			e.Graphics.DrawRectangle(new Pen(ForeColor), new Rectangle(2, 2, Width - 5, Height - 5));
+			using (Pen pen = new Pen(ForeColor))
+			{
+				e.Graphics.DrawRectangle(pen, new Rectangle(1, 1, Width - 3, Height - 3));
+				e.Graphics.DrawRectangle(pen, new Rectangle(2, 2, Width - 5, Height - 5));
+			}
 		}
 
 		private void wepKeyRadioButton_CheckedChanged(object sender, EventArgs e)

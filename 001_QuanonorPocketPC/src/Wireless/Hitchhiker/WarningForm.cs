@@ -44,8 +44,11 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
 			// With FormBorderStyle.None, these two nested one-pixel rectangles make a two-pixel
 			// border.
-			e.Graphics.DrawRectangle( new Pen( this.ForeColor ), new Rectangle( 1, 1, this.Width-3, this.Height-3  ) );
-			e.Graphics.DrawRectangle( new Pen( this.ForeColor ), new Rectangle( 2, 2, this.Width-5, this.Height-5 ) );
+			using( Pen pen = new Pen( this.ForeColor ) )
+			{
+				e.Graphics.DrawRectangle( pen, new Rectangle( 1, 1, this.Width-3, this.Height-3  ) );
+				e.Graphics.DrawRectangle( pen, new Rectangle( 2, 2, this.Width-5, this.Height-5 ) );
+			}
 		}
 
 

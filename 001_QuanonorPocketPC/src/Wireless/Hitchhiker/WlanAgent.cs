@@ -150,9 +150,9 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
         #region Events
         public event EventHandler StateChanged;
         /// <summary>
-        /// Counters follow every raise using the current State, not only distinct transitions. The
-        /// HaveKey and IsWzcManaged setters raise this with an unchanged State. FailedPreparation
-        /// and SkippedAssociation are not counted as failures.
+        /// Counters follow every state set, not only distinct transitions. The HaveKey and
+        /// IsWzcManaged setters raise StateChanged with an unchanged State and count nothing.
+        /// FailedPreparation and SkippedAssociation are not counted as failures.
         /// </summary>
         protected virtual void OnStateChanged(EventArgs args)
         {
@@ -230,7 +230,10 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 if (_haveKey != value)
                 {
                     _haveKey = value;
-                    OnStateChanged(EventArgs.Empty);
+                    if (StateChanged != null)
+                    {
+                        StateChanged(this, EventArgs.Empty);
+                    }
                 }
             }
         }
@@ -333,7 +336,10 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 if (_isWzcManaged != value)
                 {
                     _isWzcManaged = value;
-                    OnStateChanged(EventArgs.Empty);
+                    if (StateChanged != null)
+                    {
+                        StateChanged(this, EventArgs.Empty);
+                    }
                 }
             }
         }
@@ -780,15 +786,14 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 case AgentState.SuccessfulAssociation:
                 case AgentState.SuccessfulAuthentication:
                     DestroyTimer();
-                    // With DHCP off, the DHCP and DNS steps are skipped. The connect then uses
-                    // whatever _webServerEndPoint holds.
+                    // With DHCP off, the DHCP step is skipped and the test goes on with DNS.
                     if (Settings.EnableDhcp)
                     {
                         ContactDhcp();
                     } // if
                     else
                     {
-                        ConnectWebServer();
+                        ConnectDns();
                     }
                     break;
 
@@ -895,10 +900,12 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
         private void DestroyTimer()
         {
-            if (_timer != null)
+            // Taken out of the field in one step, so two threads never dispose the same timer or
+            // drop a newer one.
+            Timer timer = Interlocked.Exchange(ref _timer, null);
+            if (timer != null)
             {
-                _timer.Dispose();
-                _timer = null;
+                timer.Dispose();
             }
         }
 
@@ -1191,6 +1198,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             } catch (Exception)
             {
                 SetState(AgentState.FailedContactDhcp);
+                return;
             }
 
             try
@@ -1200,6 +1208,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             catch (Exception)
             {
                 SetState(AgentState.FailedContactDhcp);
+                return;
             }
 
             SetState(AgentState.ContactingDhcp);
@@ -1374,6 +1383,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             }
             catch (SocketException)
             {
+                s.Close();
                 SetState(AgentState.FailedConnectWebServer);
                 return;
             }
@@ -1389,6 +1399,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 IsDisposed
                 )
             {
+                s.Close();
                 return;
             }
 
@@ -1618,12 +1629,15 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             }
             catch (SocketException)
             {
-                SetState(AgentState.FailedReceiveResponseFromWebServer);
+                // The receive abort timer closes the socket and sets the failure itself.
+                if (State == AgentState.ReceivingResponseFromWebServer)
+                    SetState(AgentState.FailedReceiveResponseFromWebServer);
                 return;
             }
             catch (ObjectDisposedException)
             {
-                SetState(AgentState.FailedReceiveResponseFromWebServer);
+                if (State == AgentState.ReceivingResponseFromWebServer)
+                    SetState(AgentState.FailedReceiveResponseFromWebServer);
                 return;
             }
 
@@ -1679,9 +1693,9 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 string line;
 
                 line = sr.ReadLine();
-                // Only a status line that begins exactly with "HTTP/1.0 2" counts as a direct
-                // answer. Any other status goes on to the header scan.
-                if (line.StartsWith("HTTP/1.0 2"))
+                // Only a status line that begins exactly with "HTTP/1.0 2" or "HTTP/1.1 2" counts
+                // as a direct answer. Any other status goes on to the header scan.
+                if (line.StartsWith("HTTP/1.0 2") || line.StartsWith("HTTP/1.1 2"))
                 {
                     SetState(AgentState.SuccessfulDirectConnection);
                 }
@@ -1693,10 +1707,17 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                         // case-sensitively. If its host matches any entry in
                         // AcceptableRedirectedDomainsRegex, the connection counts as direct.
                         // Otherwise, or when there is no Location header, it counts as redirected.
-                        // "Location: " is 10 characters, hence Substring(10).
+                        // "Location: " is 10 characters, hence Substring(10). A relative address
+                        // counts from the target web server; one that does not parse matches no
+                        // domain.
                         if (line.StartsWith("Location: "))
                         {
-                            Uri uri = new Uri(line.Substring(10));
+                            Uri uri;
+                            if (!Uri.TryCreate(GlobalSettings.Default.TargetWebServerUri, line.Substring(10), out uri))
+                            {
+                                SetState(AgentState.SuccessfulRedirectedConnection);
+                                return;
+                            }
                             foreach (string regexString in GlobalSettings.Default.AcceptableRedirectedDomainsRegex)
                             {
                                 Regex regex = new Regex(regexString);

@@ -9,7 +9,7 @@ namespace Quanonor.PocketPC.TheLibrary.NdisUio.Interop
 	{
 		private NotificationType _notificationType;
 		private string _deviceName = string.Empty;
-		private byte[] _statusBuffer = null;
+		private byte[] _statusBuffer = new byte[0];
 
 		/// <summary>
 		/// 4 + 260 * 2 + 4 * 2 = 532 bytes.
@@ -41,7 +41,7 @@ namespace Quanonor.PocketPC.TheLibrary.NdisUio.Interop
 					return;
 								
 				// The offset counts from the start of data. When the message ends here,
-				// _statusBuffer stays null.
+				// _statusBuffer stays empty.
 				int statusBufferOffset = (int)reader.ReadUInt32();
 				int statusBufferSize = (int)reader.ReadUInt32();
 
@@ -63,12 +63,12 @@ namespace Quanonor.PocketPC.TheLibrary.NdisUio.Interop
 			{
 				writer.Write( (uint)_notificationType );
 
-				byte[] buffer = new byte[Constants.MAX_PATH];
+				byte[] buffer = new byte[Constants.MAX_PATH * 2];
 				byte[] deviceName = System.Text.Encoding.Unicode.GetBytes( _deviceName + '\0' );
 				deviceName.CopyTo(buffer, 0);
 				writer.Write( buffer );
 
-				long statusBufferOffset = sizeof(uint) + Constants.MAX_PATH * 2;
+				uint statusBufferOffset = (uint)Size;
 				writer.Write( statusBufferOffset );
 				writer.Write( (uint)_statusBuffer.Length );
 				writer.Write( _statusBuffer );

@@ -68,6 +68,10 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker.UI
         {
           components.Dispose();
         }
+        if (_backBuffer != null)
+        {
+          _backBuffer.Dispose();
+        }
       }
       base.Dispose( disposing );
     }
