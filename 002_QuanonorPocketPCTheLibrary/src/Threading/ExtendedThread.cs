@@ -6,9 +6,9 @@ using System.Windows.Forms;
 namespace Quanonor.PocketPC.TheLibrary.Threading
 {
 	/// <summary>
-	/// Base for a worker thread that runs ThreadStart once on its own thread. The constructor
-	/// registers the instance so CurrentThread and the static Sleep can find it from inside the
-	/// running code.
+	/// Base for a worker thread that runs ThreadStart once on its own thread. Start registers the
+	/// instance so CurrentThread and the static Sleep can find it from inside the running code; an
+	/// instance never started is not held by the manager.
 	/// </summary>
 	public abstract class ExtendedThread: IDisposable
 	{
@@ -42,9 +42,6 @@ namespace Quanonor.PocketPC.TheLibrary.Threading
             this._threadJoinEventSyncRoot = new object();
 
 			this._threadSyncRoot = new object();
-
-			// Register
-			ExtendedThreadManager.RegisterThread(this);
 		}
 
 		~ExtendedThread()
@@ -225,6 +222,8 @@ namespace Quanonor.PocketPC.TheLibrary.Threading
             {
                 if (this._thread == null)
                 {
+                    // Register
+                    ExtendedThreadManager.RegisterThread(this);
                     this._thread = new Thread(new ThreadStart(this.BaseThreadStart));
                     this._thread.Priority = this._threadPriority;
                     this._thread.Start();
