@@ -121,7 +121,7 @@ namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Wzc
 	public enum LogID : uint
 	{
 		/// <summary>
-		/// This equals uint.MaxValue, so it sits well outside the 1 to 20 sequence of the other
+		/// This equals uint.MaxValue, so it sits well outside the 1 to 21 sequence of the other
 		/// IDs.
 		/// </summary>
 		Started = 0xffffffff,
@@ -137,7 +137,7 @@ namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Wzc
 		PreferredListExhausted = 10,		//	LOGID_PREFERREDLIST_EXHAUSTED
 		Reauthenticating = 11,				//	LOGID_REAUTHENTICATING
 		VisibleNetwork = 12,				//	LOGID_VISIBLE_NETWORK
-		AssociatedNo8021x = 3,				//	LOGID_ASSOCIATED_NO_8021X
+		AssociatedNo8021x = 21,				//	LOGID_ASSOCIATED_NO_8021X
 		AssociatedRequires8021x = 13,		//	LOGID_ASSOCIATED_REQUIRES_8021X
 		Associate = 14,
 		DisassociateFailure = 15,
