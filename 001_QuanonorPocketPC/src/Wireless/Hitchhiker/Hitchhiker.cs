@@ -57,8 +57,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
         public WlanAgentListViewItem(WlanAgent agent, string ssid, byte[] macAddress)
             : base(new string[] { ssid, (agent == null) ? "Loading" : string.Empty })
         {
-            // Every item subscribes to the shared settings and never unsubscribes, so the settings
-            // object keeps removed items reachable.
+            // Every item subscribes to the shared settings until it is removed with Remove.
             GlobalSettings.Default.Modified += new EventHandler(GlobalSettings_Modified);
 
             _macAddress = macAddress;
@@ -69,6 +68,16 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
         public byte[] MacAddress
         {
             get { return _macAddress; }
+        }
+
+        /// <summary>
+        /// Leaves the list and the shared settings. Sort moves rows through the list's collection,
+        /// so they stay subscribed.
+        /// </summary>
+        public override void Remove()
+        {
+            GlobalSettings.Default.Modified -= new EventHandler(GlobalSettings_Modified);
+            base.Remove();
         }
 
         public event EventHandler Updated;

@@ -142,12 +142,13 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
 			for (int i = listView.Items.Count - 1; i >= 0; i--)
 			{
-				WlanAgent agent = ((WlanAgentListViewItem)listView.Items[i]).Agent;
+				WlanAgentListViewItem item = (WlanAgentListViewItem)listView.Items[i];
+				WlanAgent agent = item.Agent;
 				if (!agent.IsActive)
 				{
 					agent.StateChanged -= new EventHandler(Agent_StateChanged);
 					agent.Dispose();
-					listView.Items.RemoveAt(i);
+					item.Remove();
 				}
 			}
 

@@ -10,6 +10,10 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 {
 	public partial class PublicNetworkForm : Form
 	{
+		// The stored settings the form opened with, put back when a close is not confirmed.
+		private bool _allowTrustedNetworksOnly;
+		private string[] _trustedNetworks;
+
 		public PublicNetworkForm()
 		{
 			InitializeComponent();
@@ -61,6 +65,8 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			// Setting the box to its current value raises no change, so the text box is set here too.
 			this.allowedNetworksTextBox.Enabled = this.enableAllowedNetworksCheckBox.Checked;
 			string[] trustedNetworks = GlobalSettings.Default.TrustedNetworks;
+			_allowTrustedNetworksOnly = GlobalSettings.Default.AllowTrustedNetworksOnly;
+			_trustedNetworks = trustedNetworks;
 
 			System.Text.StringBuilder trustedNetworksBuilder = new System.Text.StringBuilder();
 			// Sorted so the list always shows in alphabetical order, whatever order it was saved
@@ -78,8 +84,9 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
 		private void okButton_Click(object sender, EventArgs e)
 		{
-			// Written before Close so the Closing check sees the new values. Cancel closes without
-			// saving, but Closing still checks the stored settings.
+			// Written before Close so the Closing check sees the new values; answering No there puts
+			// back the values the form opened with. Cancel closes without saving, but Closing still
+			// checks the stored settings.
 			GlobalSettings.Default.AllowTrustedNetworksOnly = this.enableAllowedNetworksCheckBox.Checked;
 			// Splitting on both characters leaves an empty entry at each line break, e.g. "a\r\nb"
 			// gives "a", "", "b". Entries are not trimmed, so " a" stays distinct from "a".
@@ -117,8 +124,8 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 		}
 
 		/// <summary>
-		/// Answering No cancels the close and keeps the form open. Yes, or a non-empty list, lets
-		/// it close.
+		/// Answering No cancels the close, keeps the form open and puts back the stored settings it
+		/// opened with. Yes, or a non-empty list, lets it close.
 		/// </summary>
 		private void PublicNetworkForm_Closing(object sender, CancelEventArgs e)
 		{
@@ -130,6 +137,8 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 					"You will not able to connect to any networks.\r\n\r\n"+
 					"Are you sure?", "Confirmation", MessageBoxButtons.YesNo, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1 ) )
 				{
+					GlobalSettings.Default.AllowTrustedNetworksOnly = _allowTrustedNetworksOnly;
+					GlobalSettings.Default.TrustedNetworks = _trustedNetworks;
 					e.Cancel = true;
 					return;
 				}
