@@ -29,7 +29,7 @@ namespace Quanonor.PocketPC.TheLibrary
       {
         // The int difference stays correct across a TickCount wrap only while under about 24.9
         // days.
-        return System.TimeSpan.FromMilliseconds((double) (System.Environment.TickCount - this._startTick));
+        return System.TimeSpan.FromMilliseconds(System.Environment.TickCount - this._startTick);
       }
     }
   }

@@ -51,11 +51,10 @@ namespace Quanonor.PocketPC.TheLibrary.Diagnostics
 		/// </summary>
 		public void Start()
 		{
-			String arguments = StartInfo.Arguments;
 			byte[] bytes;
 			using(LocalHandle handle = new LocalHandle(AllocFlags.Fixed, 16))
 			{
-				if (!NativeMethods._createProcess(StartInfo.FileName, arguments, IntPtr.Zero,IntPtr.Zero,false,0, IntPtr.Zero, null, IntPtr.Zero, handle.Pointer))
+				if (!NativeMethods._createProcess(StartInfo.FileName, StartInfo.Arguments, IntPtr.Zero,IntPtr.Zero,false,0, IntPtr.Zero, null, IntPtr.Zero, handle.Pointer))
 					throw Win32Error.CreateNativeException();
 			
 				bytes = handle.GetBytes();

@@ -97,8 +97,7 @@ namespace Quanonor.PocketPC.TheLibrary.IO
             // port exists.
             handle = NativeMethods.CreateFile(comPort, NativeMethods.GenericRead | NativeMethods.GenericWrite, 0, IntPtr.Zero, NativeMethods.OpenExisting, NativeMethods.FileAttributeNormal, IntPtr.Zero);
 
-            // -1 is the invalid handle value that CreateFile returns on failure.
-            if (handle.ToInt32() == -1)
+            if (handle == NativeMethods.InvalidHandleValue)
             {
                 throw Win32Error.CreateNativeException();
             }

@@ -84,7 +84,7 @@ namespace Quanonor.PocketPC.TheLibrary.Messaging
             // Read straight after the create call, before another native call can overwrite the
             // error code. A queue that already existed still yields a usable handle.
             int lastWin32Error = Marshal.GetLastWin32Error();
-            if (lastWin32Error == (uint)Win32Error.AlreadyExists)
+            if (lastWin32Error == Win32Error.AlreadyExists)
             {
                 _alreadyExists = true;
             }

@@ -107,7 +107,7 @@ namespace Quanonor.PocketPC.TheLibrary.Messaging
         public long MaxMessages
         {
             // Widening to long keeps values above int.MaxValue positive.
-            get { return (long)_dwMaxMessages; }
+            get { return _dwMaxMessages; }
         }
 
         /// <summary>
@@ -115,7 +115,7 @@ namespace Quanonor.PocketPC.TheLibrary.Messaging
         /// </summary>
         public long MaxMessageSize
         {
-            get { return (long)_cbMaxMessage; }
+            get { return _cbMaxMessage; }
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Quanonor.PocketPC.TheLibrary.Messaging
         /// </summary>
         public long CurrentMessages
         {
-            get { return (long)_dwCurrentMessages; }
+            get { return _dwCurrentMessages; }
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace Quanonor.PocketPC.TheLibrary.Messaging
         /// </summary>
         public long MaxQueueMessages
         {
-            get { return (long)_dwMaxQueueMessages; }
+            get { return _dwMaxQueueMessages; }
         }
 
         /// <summary>
@@ -139,7 +139,7 @@ namespace Quanonor.PocketPC.TheLibrary.Messaging
         /// </summary>
         public int NumberOfReaders
         {
-            get { return (int)_wNumReaders; }
+            get { return _wNumReaders; }
         }
 
         /// <summary>
@@ -147,7 +147,7 @@ namespace Quanonor.PocketPC.TheLibrary.Messaging
         /// </summary>
         public int NumberOfWriters
         {
-            get { return (int)_wNumWriters; }
+            get { return _wNumWriters; }
         }
     }
 }

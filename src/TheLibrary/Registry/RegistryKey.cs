@@ -63,7 +63,7 @@ namespace Quanonor.PocketPC.TheLibrary.Registry {
       CheckDisposed();
       using (LocalHandle handle = new LocalHandle(AllocFlags.Fixed, 4)) {
         uint disposition;
-        if (Window.RegCreateKey(Handle, subkey, (uint)0, null, RegistryOption.REG_OPTION_RESERVED, IntPtr.Zero, IntPtr.Zero, handle.Pointer, out disposition) !=
+        if (Window.RegCreateKey(Handle, subkey, 0, null, RegistryOption.REG_OPTION_RESERVED, IntPtr.Zero, IntPtr.Zero, handle.Pointer, out disposition) !=
             Win32Error.Success) {
           throw Win32Error.CreateNativeException();
         } else {
@@ -93,10 +93,10 @@ namespace Quanonor.PocketPC.TheLibrary.Registry {
         // Round trip check: -1 becomes 0xFFFFFFFF, which reads back as 4294967295, so it throws,
         // and 0x100000000 truncates to 0 and throws too.
         uint u = (uint)l;
-        if (((long)(ulong)u) != l) {
+        if (u != l) {
           throw new OverflowException("value must between 0 to 0xFFFFFFFF");
         }
-        data = BitConverter.GetBytes((uint)l);
+        data = BitConverter.GetBytes(u);
         type = RegistryType.REG_DWORD;
       } else if (value is int) {
         // Negative ints keep their bit pattern, so -1 is stored as 0xFFFFFFFF and reads back as

@@ -25,7 +25,7 @@ namespace Quanonor.PocketPC.TheLibrary.NdisUio.Interop
 
 				// The name field holds MAX_PATH UTF-16 characters (520 bytes). The name ends at
 				// the first 00 00 pair at an even offset, and stays empty if there is none.
-				byte[] buffer = reader.ReadBytes((int)Constants.MAX_PATH*2);
+				byte[] buffer = reader.ReadBytes(Constants.MAX_PATH*2);
 				for ( int i = 0; i < buffer.Length; i+=2 )
 				{
 					if ( ( buffer[i] == 0 ) &&
@@ -68,8 +68,7 @@ namespace Quanonor.PocketPC.TheLibrary.NdisUio.Interop
 				deviceName.CopyTo(buffer, 0);
 				writer.Write( buffer );
 
-				uint statusBufferOffset = (uint)Size;
-				writer.Write( statusBufferOffset );
+				writer.Write( (uint)Size );
 				writer.Write( (uint)_statusBuffer.Length );
 				writer.Write( _statusBuffer );
 

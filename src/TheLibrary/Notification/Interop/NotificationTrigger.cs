@@ -35,10 +35,10 @@ namespace Quanonor.PocketPC.TheLibrary.Notification.Interop
 			bytes = new Byte[BitConverter.ToUInt32(bytes, 0)];
 			Marshal.Copy(ptr, bytes, 0, bytes.Length);
 
-			MemoryStream memoyStream = new MemoryStream(bytes);
+			MemoryStream memoryStream = new MemoryStream(bytes);
 			try
 			{
-				BinaryReader reader = new BinaryReader(memoyStream);
+				BinaryReader reader = new BinaryReader(memoryStream);
 				try
 				{
 					FromReader(reader);
@@ -50,7 +50,7 @@ namespace Quanonor.PocketPC.TheLibrary.Notification.Interop
 			}
 			finally
 			{
-				memoyStream.Close();
+				memoryStream.Close();
 			}
 		}
 
@@ -159,10 +159,9 @@ namespace Quanonor.PocketPC.TheLibrary.Notification.Interop
 				// Write Event
 				BitConverter.GetBytes((UInt32) value._event).CopyTo(_data, 8);
 				// Write the application
-				IntPtr appPtr = _applicationHandle.Pointer;
 				// Offsets are 0 size, 4 type, 8 event, 12 application, 16 arguments, 20 start time
 				// and 36 end time.
-				BitConverter.GetBytes(appPtr.ToInt32()).CopyTo(_data, 12);
+				BitConverter.GetBytes(_applicationHandle.Pointer.ToInt32()).CopyTo(_data, 12);
 				// Write the arguments
 				BitConverter.GetBytes(_argumentsHandle.Pointer.ToInt32()).CopyTo(_data, 16);
 				// Write the start time

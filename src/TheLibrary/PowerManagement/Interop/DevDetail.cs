@@ -38,17 +38,17 @@ namespace Quanonor.PocketPC.TheLibrary.PowerManagement.Interop
 		public override byte[] GetBytes()
 		{
 			using ( MemoryStream ms = new MemoryStream() )
-			using ( BinaryWriter br = new BinaryWriter( ms ) )
+			using ( BinaryWriter bw = new BinaryWriter( ms ) )
 			{
-				br.Write( _deviceClass.ToByteArray() );
+				bw.Write( _deviceClass.ToByteArray() );
 				// The discarded field is written back as zero.
-				br.Write( 0u );
-				br.Write( ( _isAttached ) ? 1 : 0 );
+				bw.Write( 0u );
+				bw.Write( ( _isAttached ) ? 1 : 0 );
 
 				byte[] name = Encoding.Unicode.GetBytes( _name );
 
-				br.Write( name.Length );
-				br.Write( name );
+				bw.Write( name.Length );
+				bw.Write( name );
 
 				return ms.ToArray();
 			}

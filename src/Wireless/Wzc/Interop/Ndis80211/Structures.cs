@@ -1,3 +1,0 @@
-namespace Quanonor.PocketPC.Wireless.Wzc.Interop.Ndis80211
-{
-}
