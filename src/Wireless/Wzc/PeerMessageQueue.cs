@@ -109,7 +109,7 @@ namespace Quanonor.PocketPC.Wireless.Wzc
 				{
 					// A timeout means the queue is empty, which ends the tick normally; any other
 					// Win32 error propagates out of the tick handler.
-					if (ex.NativeErrorCode == (long)Win32Error.Timeout)
+					if (ex.NativeErrorCode == Win32Error.Timeout)
 						break;
 
 					throw;
