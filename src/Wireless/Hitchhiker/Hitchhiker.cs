@@ -297,12 +297,12 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             ImageIndex = 21;
         }
 
-        public void SetReceivingRequestFromWebServerImage()
+        public void SetReceivingResponseFromWebServerImage()
         {
             SetSendingRequestToWebServerImage();
         }
 
-        public void SetFailedReceiveRequestFromWebServerImage()
+        public void SetFailedReceiveResponseFromWebServerImage()
         {
             SetFailedSendRequestToWebServerImage();
         }
@@ -545,11 +545,11 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                         break;
                     case AgentState.ReceivingResponseFromWebServer:
                         SetStatus("Receiving");
-                        SetReceivingRequestFromWebServerImage();
+                        SetReceivingResponseFromWebServerImage();
                         break;
                     case AgentState.FailedReceiveResponseFromWebServer:
                         SetStatus("Failed");
-                        SetFailedReceiveRequestFromWebServerImage();
+                        SetFailedReceiveResponseFromWebServerImage();
                         break;
                     case AgentState.SuccessfulReceiveResponseFromWebServer:
                         break;

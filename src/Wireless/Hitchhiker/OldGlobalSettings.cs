@@ -696,7 +696,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
         }
 
         /// <summary>
-        /// 将 agent 的名称加入允许网络的设置中。
+        /// Adds the agent's SSID to the allowed networks.
         /// </summary>
         public void AddToTrustedNetworks(WlanAgent agent)
         {

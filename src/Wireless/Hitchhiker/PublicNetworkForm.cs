@@ -20,24 +20,24 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
 			int screenHeight = OrientationAware.GetScreenHeight();
 			int screenWidth = OrientationAware.GetScreenWidth();
-			int scale100Percent = OrientationAware.GetFactor();
+			int factor = OrientationAware.GetFactor();
 
 			if ((screenHeight > screenWidth) )
 			{
-				this.Left = Math.Max( 0, ((240-(this.Width/scale100Percent))/2)*scale100Percent );
+				this.Left = Math.Max( 0, ((240-(this.Width/factor))/2)*factor );
 				// Centres within 188 logical pixels of height (108 in the other layouts), then
 				// moves down 26. Example: factor 1, height 176 gives (188 - 176) / 2 + 26 = 32.
-				this.Top  = Math.Max( 0, ((188-(this.Height/scale100Percent))/2 + 26)*scale100Percent );
+				this.Top  = Math.Max( 0, ((188-(this.Height/factor))/2 + 26)*factor );
 			}
 			else if ((screenHeight < screenWidth) )
 			{
-				this.Left = Math.Max( 0, ((320-(this.Width/scale100Percent))/2)*scale100Percent );
-				this.Top  = Math.Max( 0, ((108-(this.Height/scale100Percent))/2 + 26)*scale100Percent );
+				this.Left = Math.Max( 0, ((320-(this.Width/factor))/2)*factor );
+				this.Top  = Math.Max( 0, ((108-(this.Height/factor))/2 + 26)*factor );
 			}
 			else
 			{
-				this.Left = Math.Max( 0, ((240-(this.Width/scale100Percent))/2)*scale100Percent );
-				this.Top  = Math.Max( 0, ((108-(this.Height/scale100Percent))/2 + 26)*scale100Percent );
+				this.Left = Math.Max( 0, ((240-(this.Width/factor))/2)*factor );
+				this.Top  = Math.Max( 0, ((108-(this.Height/factor))/2 + 26)*factor );
 			}
 
 			// Swaps in the generic sans-serif family and keeps each control's size and style.

@@ -19,22 +19,22 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 
 			int screenHeight = OrientationAware.GetScreenHeight();
 			int screenWidth = OrientationAware.GetScreenWidth();
-			int scale100Percent = OrientationAware.GetFactor();
+			int factor = OrientationAware.GetFactor();
 
 			if ((screenHeight > screenWidth) )
 			{
-				this.Left = Math.Max( 0, (240 - (this.Width / scale100Percent)) / 2 * scale100Percent );
-				this.Top = Math.Max( 0, (320 - (this.Height / scale100Percent)) / 2 * scale100Percent );
+				this.Left = Math.Max( 0, (240 - (this.Width / factor)) / 2 * factor );
+				this.Top = Math.Max( 0, (320 - (this.Height / factor)) / 2 * factor );
 			}
 			else if ((screenHeight < screenWidth) )
 			{
-				this.Left = Math.Max( 0, (320 - (this.Width / scale100Percent)) / 2 * scale100Percent );
-				this.Top = Math.Max( 0, (240 - (this.Height / scale100Percent)) / 2 * scale100Percent );
+				this.Left = Math.Max( 0, (320 - (this.Width / factor)) / 2 * factor );
+				this.Top = Math.Max( 0, (240 - (this.Height / factor)) / 2 * factor );
 			}
 			else
 			{
-				this.Left = Math.Max( 0, (240 - (this.Width / scale100Percent)) / 2 * scale100Percent );
-				this.Top = Math.Max( 0, (240 - (this.Height / scale100Percent)) / 2 * scale100Percent );
+				this.Left = Math.Max( 0, (240 - (this.Width / factor)) / 2 * factor );
+				this.Top = Math.Max( 0, (240 - (this.Height / factor)) / 2 * factor );
 			}
 		}
 

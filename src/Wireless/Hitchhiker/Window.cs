@@ -43,7 +43,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			if ( result == IntPtr.Zero )
 			{
 				// This reads the right error only because the import sets SetLastError = true.
-				if ( Marshal.GetLastWin32Error() == (int)Win32Error.ClassDoesNotExist )
+				if ( Marshal.GetLastWin32Error() == Win32Error.ClassDoesNotExist )
 					return IntPtr.Zero;
 
 				throw (Win32Error.CreateNativeException());
@@ -59,7 +59,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
 			if ( result != 0 )
 				throw (Win32Error.CreateNativeException());
 
-			return (int)result;
+			return result;
 		}
 
 		internal static bool SetForegroundWindow( IntPtr hWnd )

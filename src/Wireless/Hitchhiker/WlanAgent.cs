@@ -604,7 +604,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             {
                 float x;
                 x = (float)Settings.NumberOfSuccessfulConnections /
-                    (float)(Settings.NumberOfSuccessfulConnections + Settings.NumberOfFailedConnections);
+                    (Settings.NumberOfSuccessfulConnections + Settings.NumberOfFailedConnections);
                 x -= 0.5f; x *= 2;
                 x = Math.Min(1.0f, Math.Max(0.0f, x));
 
@@ -1100,7 +1100,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
         }
         #endregion
 
-        #region Step 0-A: Go DHCP
+        #region ContactDhcp
         private void InitializeContactDhcpAbortTimer()
         {
             DestroyTimer();
@@ -1214,7 +1214,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             SetState(AgentState.ContactingDhcp);
         }
         #endregion
-        #region Step 0-B: ContactDns
+        #region ContactDns
         private void InitializeConnectDnsAbortTimer()
         {
             DestroyTimer();
@@ -1308,7 +1308,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             SetState(AgentState.SuccessfulContactDns);
         }
         #endregion
-        #region Step 1-A, 1-B: ConnectWebServer
+        #region ConnectWebServer
         private void InitializeConnectWebServerAbortTimer()
         {
             DestroyTimer();
@@ -1393,9 +1393,9 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 return;
             }
 
-            int currentTestSequenceNumber_ = (int)((object[])ar.AsyncState)[1];
+            int sequenceNo = (int)((object[])ar.AsyncState)[1];
             if (State != AgentState.ConnectingWebServer || 
-                currentTestSequenceNumber_ != _currentTestSequenceNumber ||
+                sequenceNo != _currentTestSequenceNumber ||
                 IsDisposed
                 )
             {
@@ -1407,7 +1407,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             SetState(AgentState.SuccessfulConnectWebServer);
         }
         #endregion
-        #region Step 2-A, 2-B: SendRequestToWebServer
+        #region SendRequestToWebServer
         private void InitializeSendRequestToWebServerAbortTimer()
         {
             DestroyTimer();
@@ -1541,7 +1541,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
             }
         }
         #endregion
-        #region Step 3-A, 3-B: ReceiveResponseFromWebServer
+        #region ReceiveResponseFromWebServer
         private void InitializeReceiveResponseFromWebServerAbortTimer()
         {
             DestroyTimer();
@@ -1550,7 +1550,7 @@ namespace Quanonor.PocketPC.Wireless.Hitchhiker
                 new TimerCallback(ReceiveResponseFromWebServerAbortTimerCallback),
                 null,
                 GlobalSettings.Default.AbortReceiveResponseFromWebServerInterval,
-                TimeSpan.FromMilliseconds(-1));
+                NoPeriodicSignaling);
         }
 
         /// <summary>
